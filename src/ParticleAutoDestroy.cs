@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class ParticleAutoDestroy : MonoBehaviour {
+		public ParticleSystem particle;
+
+		void Start () {
+				Destroy (gameObject, particle.duration);
+		}
+}
