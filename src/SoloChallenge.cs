@@ -58,6 +58,7 @@ public class SoloChallenge : MonoBehaviour {
     public ChallengeRequisites[] challenge_requisites;
     public Challenge current_challenge;
     public int current_submode;
+    public class SubMode { public const int Fill = 1; }
 
     private int level = 0;
     private int round = 0;

@@ -1,0 +1,4 @@
+public enum HatType {
+	none,
+	wooly_hat
+}
