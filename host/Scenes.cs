@@ -62,7 +62,7 @@ public static partial class Scenes {
 		Add<AudioSource>(gm);
 		Add<GlobalManager>(gm, g => {
 			g.zombie_colors = Palette(0.55f, 0.7f, 0.45f, 0.45f, 0.6f, 0.4f, 0.6f, 0.65f, 0.5f, 0.5f, 0.55f, 0.35f, 0.4f, 0.5f, 0.45f, 0.65f, 0.6f, 0.4f, 0.2f, 0.2f, 0.2f);
-			g.shitty_colors = Palette(0.6f, 0.45f, 0.25f, 0.5f, 0.35f, 0.2f, 0.7f, 0.55f, 0.3f, 0.2f, 0.2f, 0.2f);
+			g.shitty_colors = Palette(0.6f, 0.45f, 0.25f, 0.5f, 0.35f, 0.2f, 0.7f, 0.55f, 0.3f, 0.55f, 0.5f, 0.2f, 0.45f, 0.4f, 0.3f, 0.65f, 0.4f, 0.25f, 0.2f, 0.2f, 0.2f);
 		});
 		Add<SoundManager>(gm);
 		Add<NetworkManager>(gm);
@@ -104,7 +104,9 @@ public static partial class Scenes {
 		// Mode selector: one page a mode in its scroll snap.
 		GameObject modes = mmc.mode_selector = Ui("ModeSelector", canvas, false);
 		Label("Text", Ui("SelectButton", modes));
-		Add<Image>(Ui("ModsButton", modes));
+		GameObject mods_button = Ui("ModsButton", modes);
+		Add<Image>(mods_button);
+		Add<UiFxSimple>(mods_button, f => { f.maximum_rotation_out = 8f; f.rotation_speed_out = 2f; });
 		Ui("PrevMode", modes);
 		Ui("NextMode", modes);
 		GameObject pages = Ui("Content", Ui("mode_scroll", modes));
@@ -144,6 +146,8 @@ public static partial class Scenes {
 		GameObject store = mmc.store_panel = Ui("StorePanel", canvas, false);
 		GameObject store_page = Ui("page1", store);
 		Ui("infinite", store, false);
+		Add<AutoLocalize>(Label("restore_purchases", store).gameObject);
+		Add<AutoLocalize>(Label("watch_ad", store).gameObject);
 		string[] products = { "tenk_mixtonite", "hunk_mixtonite", "mill_mixtonite", "unlimited_mixtonite" };
 		foreach (string product in products) {
 			Label("price", Ui(product, store_page)).text = "-";

@@ -80,10 +80,10 @@ public class GlobalManager : MonoBehaviour {
 	public Color[] zombie_colors;
 	public Color[] shitty_colors;
 
-	// The store's balances reach mixtonite one frame late: changed is set by the store's event,
-	// promoted to apply at the end of that frame, and copied in the next frame's Update.
+	// The store's balances reach mixtonite from the frame after they change, so a reward screen
+	// can call Gimme and still count up from the old balance.
 	bool store_changed = false;
-	bool store_apply = false;
+	int store_changed_frame;
 
 	void Awake(){
 		DontDestroyOnLoad(gameObject);
@@ -98,21 +98,15 @@ public class GlobalManager : MonoBehaviour {
 	}
 
 	void Update(){
-		if(store_apply){
-			store_apply = false;
-			ReadStore();
-		}
-	}
-
-	void LateUpdate(){
-		if(store_changed){
+		if(store_changed && Time.frameCount != store_changed_frame){
 			store_changed = false;
-			store_apply = true;
+			ReadStore();
 		}
 	}
 
 	void OnBalanceChanged(string item_id, int balance, int amount_added){
 		store_changed = true;
+		store_changed_frame = Time.frameCount;
 	}
 
 	static void ReadStore(){

@@ -138,7 +138,7 @@ public class Mixto : MonoBehaviour
 			}
 
 			//Check if it's in a place for solo mode
-			if (GlobalManager.current_mode == 2 && game_controller.GetComponent<SoloChallenge>().current_challenge == SoloChallenge.Challenge.Empty && !handling) {
+			if (GlobalManager.current_mode == 2 && game_controller.GetComponent<SoloChallenge>().current_challenge == SoloChallenge.Challenge.Arrange && !handling) {
 				if(game_controller.GetComponent<SoloChallenge>().CheckInsideZones(zone, transform.position)){
 					placed = true;
 					if(game_controller.GetComponent<SoloChallenge>().current_submode == SoloChallenge.SubMode.Fill){
