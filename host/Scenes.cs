@@ -51,13 +51,10 @@ public static partial class Scenes {
 	public static readonly Color[] player_colors = Palette(0.9f, 0.3f, 0.3f, 0.3f, 0.6f, 0.9f, 0.4f, 0.8f, 0.3f, 0.95f, 0.8f, 0.2f);
 	public static readonly Color[] mixto_colors = Palette(0.95f, 0.35f, 0.35f, 0.35f, 0.65f, 0.95f, 0.45f, 0.85f, 0.35f, 0.95f, 0.8f, 0.25f, 0.7f, 0.4f, 0.9f, 0.95f, 0.6f, 0.2f, 0.2f, 0.2f, 0.2f, 1f, 1f, 1f);
 
-	// First scene: GameManager and MusicSource, kept across loads.
+	// First scene: GameManager, kept across loads with its child MusicSource.
 	public static void Boot() {
-		GameObject music = Obj("MusicSource");
-		Add<AudioSource>(music);
-		UnityEngine.Object.DontDestroyOnLoad(music);
-
 		GameObject gm = Obj("GameManager");
+		Add<AudioSource>(Obj("MusicSource", gm));
 		Add<NetworkView>(gm);
 		Add<AudioSource>(gm);
 		Add<GlobalManager>(gm, g => {

@@ -86,7 +86,6 @@ public class GlobalManager : MonoBehaviour {
 	int store_changed_frame;
 
 	void Awake(){
-		DontDestroyOnLoad(gameObject);
 		StoreEvents.OnBalanceChanged += OnBalanceChanged;
 		SoomlaStore.Initialize(new SuperMixPurchasableAssets());
 		ReadStore();

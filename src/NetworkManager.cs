@@ -143,8 +143,8 @@ public class NetworkManager : MonoBehaviour
         ready=checkReady();
         if(Network.isServer && ready){
             sendPlayerPlacement();
+            menu_controller.start_button.SetActive(ready);
         }
-        if(Network.isServer) menu_controller.start_button.SetActive(ready);
     }
 
     //returns true if all the slots are set

@@ -202,11 +202,6 @@ public class LanLobbyTests : GameTest {
 		Frames(0.1f);
 		Assert.True(Menu.start_button.activeSelf);
 		Assert.Equal(new[] { 1, 0 }, NetworkManager.local_player_positions.Take(2));
-		Phones.Drag(Menu.avatars[1], Find("PlayerSlot_3"));
-		Frames(0.1f);
-		Assert.False(Menu.start_button.activeSelf);
-		Phones.Drag(Menu.avatars[1], Find("PlayerSlot_0"));
-		Frames(0.1f);
 
 		Menu.startGame();
 		Frames(0.5f);

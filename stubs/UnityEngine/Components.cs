@@ -6,7 +6,7 @@ using System.Collections.Generic;
 using UnityEngine.Events;
 
 namespace UnityEngine {
-	public enum TransparencySortMode { Default, Perspective, Orthographic }
+	public enum TransparencySortMode { Default, Orthographic }
 
 	public class Camera : Behaviour {
 		public bool orthographic = true;
@@ -48,13 +48,11 @@ namespace UnityEngine {
 	public class Renderer : Component {
 		public Material material = new Material();
 		public bool enabled = true;
-		public int sortingOrder;
 	}
 
 	public class SpriteRenderer : Renderer {
 		public Sprite sprite;
 		public Color color = Color.white;
-		public bool flipX;
 	}
 
 	// Remembers the state last played and its parameters.
@@ -66,14 +64,12 @@ namespace UnityEngine {
 		public void Play(string name) { state = name; played.Add(name); }
 		public void SetBool(string name, bool value) { bools[name] = value; }
 		public bool GetBool(string name) { bool v; return bools.TryGetValue(name, out v) && v; }
-		public void SetTrigger(string name) { played.Add(name); }
 	}
 
 	// Remembers what it played.
 	public class AudioSource : Behaviour {
 		public AudioClip clip;
 		public float pitch = 1f;
-		public float volume = 1f;
 		public bool isPlaying;
 		public readonly List<AudioClip> one_shots = new List<AudioClip>();
 		public void PlayOneShot(AudioClip c) { one_shots.Add(c); }
@@ -153,7 +149,6 @@ namespace UnityEngine.Events {
 	public class UnityEvent {
 		readonly List<Action> listeners = new List<Action>();
 		public void AddListener(Action a) { listeners.Add(a); }
-		public void RemoveAllListeners() { listeners.Clear(); }
 		public void Invoke() { foreach (Action a in listeners.ToArray()) a(); }
 	}
 }

@@ -66,7 +66,6 @@ namespace UnityEngine {
 			foreach (GameObject go in objects.ToArray()) {
 				if (go.transform.parent_t == null && !go.keep && !go.destroyed) DestroyNow(go);
 			}
-			Application.loadedLevel = index;
 			Application.loadedLevelName = scenes[index].Key;
 			Build(scenes[index].Value);
 			SendToAll("OnLevelWasLoaded", index);
@@ -87,7 +86,6 @@ namespace UnityEngine {
 		public static void Step(float dt = 1f / 30f) {
 			FlushPending();
 			Time.frameCount++;
-			Time.unscaledDeltaTime = dt;
 			Time.deltaTime = dt * Time.timeScale;
 			Time.time += Time.deltaTime;
 			Time.realtimeSinceStartup += dt;
@@ -306,9 +304,6 @@ namespace UnityEngine {
 		internal static void CancelInvoke(MonoBehaviour owner, string method) {
 			invokes.RemoveAll(i => ReferenceEquals(i.owner, owner) && (method == null || i.method == method));
 		}
-		internal static bool IsInvoking(MonoBehaviour owner, string method) {
-			return invokes.Exists(i => ReferenceEquals(i.owner, owner) && i.method == method);
-		}
 		static void RunInvokes() {
 			foreach (InvokeEntry i in invokes.ToArray()) {
 				if (!invokes.Contains(i) || i.at > Time.time + 1e-5f) continue;
@@ -337,7 +332,6 @@ namespace UnityEngine {
 		static GameObject CopyTree(GameObject src, Dictionary<Object, Object> map) {
 			GameObject dst = new GameObject(src.name, src.transform is RectTransform ? new[] { typeof(RectTransform) } : new Type[0]);
 			dst.active_self = src.active_self;
-			dst.tag = src.tag;
 			map[src] = dst;
 			map[src.transform] = dst.transform;
 			foreach (Component c in src.components) {

@@ -11,8 +11,8 @@ namespace UnityEngine {
 	public class RPC : Attribute { }
 
 	public enum RPCMode { Server, Others, OthersBuffered, All, AllBuffered }
-	public enum NetworkConnectionError { NoError, ConnectionFailed, TooManyConnectedPlayers, InvalidPassword }
-	public enum MasterServerEvent { RegistrationFailedGameName, RegistrationSucceeded, HostListReceived }
+	public enum NetworkConnectionError { NoError, ConnectionFailed }
+	public enum MasterServerEvent { HostListReceived }
 
 	public struct NetworkPlayer {
 		int index;
@@ -39,7 +39,7 @@ namespace UnityEngine {
 	}
 
 	public static class Network {
-		public static bool isServer, isClient;
+		public static bool isServer;
 		public static bool isMessageQueueRunning = true;
 		public static string natFacilitatorIP = "";
 		public static int natFacilitatorPort;
@@ -57,12 +57,11 @@ namespace UnityEngine {
 		}
 		public static NetworkConnectionError Connect(string ip, int port) {
 			lastConnectAddress = ip + ":" + port;
-			isClient = true;
 			messages.Add(new KeyValuePair<string, object[]>("OnConnectedToServer", new object[0]));
 			return NetworkConnectionError.NoError;
 		}
 		public static NetworkConnectionError Connect(HostData host) { return Connect(host.ip[0], host.port); }
-		public static void Disconnect() { isServer = isClient = false; }
+		public static void Disconnect() { isServer = false; }
 		public static bool HavePublicAddress() { return false; }
 		public static void SetSendingEnabled(int group, bool enabled) { }
 		public static void RemoveRPCs(NetworkPlayer p) { }
@@ -77,7 +76,7 @@ namespace UnityEngine {
 			foreach (var m in now) Engine.SendToAll(m.Key, m.Value);
 		}
 		internal static void Reset() {
-			isServer = isClient = false; isMessageQueueRunning = true; messages.Clear(); lastConnectAddress = null;
+			isServer = false; isMessageQueueRunning = true; messages.Clear(); lastConnectAddress = null;
 		}
 	}
 

@@ -9,15 +9,15 @@ using System.Text.RegularExpressions;
 
 namespace UnityEngine {
 	public static class Time {
-		public static float time, deltaTime, unscaledDeltaTime, realtimeSinceStartup;
+		public static float time, deltaTime, realtimeSinceStartup;
 		public static float fixedDeltaTime = 0.02f;
 		public static float timeScale = 1f;
 		public static int frameCount;
-		internal static void Reset() { time = deltaTime = unscaledDeltaTime = realtimeSinceStartup = 0; fixedDeltaTime = 0.02f; timeScale = 1f; frameCount = 0; }
+		internal static void Reset() { time = deltaTime = realtimeSinceStartup = 0; fixedDeltaTime = 0.02f; timeScale = 1f; frameCount = 0; }
 	}
 
-	public enum KeyCode { None, Escape, LeftArrow, RightArrow, UpArrow, DownArrow, Space, Return }
-	public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
+	public enum KeyCode { None, Escape, LeftArrow, RightArrow }
+	public enum TouchPhase { Began, Moved, Ended, Canceled }
 	public struct Touch {
 		public int fingerId;
 		public Vector2 position;
@@ -60,7 +60,7 @@ namespace UnityEngine {
 		public static int sleepTimeout;
 	}
 
-	public enum SystemLanguage { English, Spanish, French, German, Italian, Portuguese, Unknown }
+	public enum SystemLanguage { English, Spanish, French }
 
 	public static class Application {
 		public static string version = "1.0";
@@ -68,14 +68,13 @@ namespace UnityEngine {
 		public static int targetFrameRate;
 		public static SystemLanguage systemLanguage = SystemLanguage.English;
 		public static string loadedLevelName = "";
-		public static int loadedLevel = -1;
 		public static string lastOpenedURL;
 
 		public static void OpenURL(string url) { lastOpenedURL = url; }
 		public static void LoadLevel(string name) { Engine.RequestLoad(name); }
 		public static void LoadLevel(int index) { Engine.RequestLoad(index); }
 		public static AsyncOperation LoadLevelAsync(string name) { Engine.RequestLoad(name); return new AsyncOperation(); }
-		internal static void Reset() { loadedLevelName = ""; loadedLevel = -1; lastOpenedURL = null; systemLanguage = SystemLanguage.English; }
+		internal static void Reset() { loadedLevelName = ""; lastOpenedURL = null; systemLanguage = SystemLanguage.English; }
 	}
 
 	public class AsyncOperation : YieldInstruction { }
@@ -87,8 +86,6 @@ namespace UnityEngine {
 			lines.Add(s);
 			Console.WriteLine(s);
 		}
-		public static void LogError(object message) { Log(message); }
-		public static void LogWarning(object message) { Log(message); }
 	}
 
 	// In memory, for the process.
@@ -98,7 +95,6 @@ namespace UnityEngine {
 		public static void SetInt(string key, int value) { values[key] = value; }
 		public static string GetString(string key, string def = "") { object v; return values.TryGetValue(key, out v) && v is string ? (string)v : def; }
 		public static void SetString(string key, string value) { values[key] = value; }
-		public static bool HasKey(string key) { return values.ContainsKey(key); }
 		public static void DeleteAll() { values.Clear(); }
 		public static void Save() { }
 	}
