@@ -30,7 +30,7 @@ namespace UnityEngine {
 
 		// Forgets every object, timer, input and setting, for a test that starts from nothing.
 		public static void Reset() {
-			foreach (GameObject go in objects.ToArray()) go.destroyed = true;
+			foreach (GameObject go in objects) { go.destroyed = true; foreach (Component c in go.components) c.destroyed = true; }
 			objects.Clear(); pending.Clear(); coroutines.Clear(); invokes.Clear(); destroys.Clear();
 			building = 0; pending_level = -1; fixed_accumulator = 0; mouse_target = null;
 			Time.Reset(); Input.Reset(); PlayerPrefs.DeleteAll(); Application.Reset(); Network.Reset();
@@ -54,7 +54,6 @@ namespace UnityEngine {
 
 		public static void LoadScene(string name) { DoLoad(IndexOf(name)); }
 		internal static void RequestLoad(string name) { pending_level = IndexOf(name); }
-		internal static void RequestLoad(int index) { pending_level = index; }
 		static int IndexOf(string name) {
 			int i = scenes.FindIndex(s => s.Key == name);
 			if (i < 0) throw new ArgumentException("Scene '" + name + "' is not registered");
@@ -194,7 +193,7 @@ namespace UnityEngine {
 			else Sleep(b);
 		}
 
-		internal static void ActiveChanged(GameObject go, bool was, bool moved = false) {
+		internal static void ActiveChanged(GameObject go, bool was) {
 			bool now = go.activeInHierarchy;
 			if (was == now || go.is_asset) return;
 			foreach (Transform t in Subtree(go.transform)) {
@@ -202,7 +201,7 @@ namespace UnityEngine {
 				foreach (Component c in t.gameObject.components.ToArray()) {
 					if (!(c is Behaviour) || c.destroyed) continue;
 					if (now) { if (building > 0) pending.Add((Behaviour)c); else Wake((Behaviour)c); }
-					else { Sleep((Behaviour)c); StopCoroutines((MonoBehaviour)(c as MonoBehaviour)); }
+					else { Sleep((Behaviour)c); StopCoroutines(c as MonoBehaviour); }
 				}
 			}
 		}
@@ -302,7 +301,7 @@ namespace UnityEngine {
 			invokes.Add(new InvokeEntry { owner = owner, method = method, at = Time.time + time, rate = rate });
 		}
 		internal static void CancelInvoke(MonoBehaviour owner, string method) {
-			invokes.RemoveAll(i => ReferenceEquals(i.owner, owner) && (method == null || i.method == method));
+			invokes.RemoveAll(i => ReferenceEquals(i.owner, owner) && i.method == method);
 		}
 		static void RunInvokes() {
 			foreach (InvokeEntry i in invokes.ToArray()) {
@@ -314,7 +313,7 @@ namespace UnityEngine {
 		}
 
 		// Instantiate: a deep copy of the tree, references inside it pointing into the copy.
-		internal static GameObject Clone(GameObject original, Vector3? position, Quaternion? rotation) {
+		internal static GameObject Clone(GameObject original, Vector3 position, Quaternion rotation) {
 			Dictionary<Object, Object> map = new Dictionary<Object, Object>();
 			GameObject copy = null;
 			Build(() => {
@@ -322,8 +321,8 @@ namespace UnityEngine {
 				foreach (var pair in map) {
 					if (pair.Key is Component) CopyFields((Component)pair.Key, (Component)pair.Value, map);
 				}
-				copy.transform.localPosition = position ?? original.transform.position;
-				copy.transform.localRotation = rotation ?? original.transform.rotation;
+				copy.transform.localPosition = position;
+				copy.transform.localRotation = rotation;
 				copy.name = original.name + "(Clone)";
 			});
 			return copy;
@@ -356,7 +355,7 @@ namespace UnityEngine {
 				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)) {
 					if (t == typeof(Transform) && (f.Name == "parent_t" || f.Name == "children")) continue;
 					if (t == typeof(Behaviour) && f.Name != "is_enabled") continue;
-					if (!builtin && t != typeof(Behaviour) && !f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) continue;
+					if (!builtin && t != typeof(Behaviour) && !f.IsPublic) continue;
 					if (f.IsInitOnly || f.IsLiteral) continue;
 					f.SetValue(dst, MapValue(f.GetValue(src), map));
 				}

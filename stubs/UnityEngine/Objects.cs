@@ -6,9 +6,6 @@ using System.Collections.Generic;
 using System.Reflection;
 
 namespace UnityEngine {
-	[AttributeUsage(AttributeTargets.Field)]
-	public class SerializeField : Attribute { }
-
 	public class Object {
 		internal bool destroyed;
 		string object_name = "";
@@ -31,18 +28,13 @@ namespace UnityEngine {
 		}
 		public static void DontDestroyOnLoad(Object obj) {
 			GameObject go = obj as GameObject ?? (obj as Component)?.gameObject;
-			if (go) go.transform.root.gameObject.keep = true;
+			if (go) go.keep = true;
 		}
 
-		public static Object Instantiate(Object original) {
-			GameObject go = original as GameObject ?? (original as Component).gameObject;
-			return Engine.Clone(go, null, null);
-		}
 		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) {
 			GameObject go = original as GameObject ?? (original as Component).gameObject;
 			return Engine.Clone(go, position, rotation);
 		}
-		public static T Instantiate<T>(T original) where T : Object { return (T)Instantiate((Object)original); }
 	}
 
 	public sealed class GameObject : Object {
@@ -51,7 +43,6 @@ namespace UnityEngine {
 		internal bool keep;
 		internal bool is_asset;
 
-		public GameObject() : this("New Game Object") { }
 		public GameObject(string name, params Type[] types) {
 			this.name = name;
 			AddComponent(Array.IndexOf(types, typeof(RectTransform)) >= 0 ? typeof(RectTransform) : typeof(Transform));
@@ -89,33 +80,14 @@ namespace UnityEngine {
 			foreach (Component c in components) if (c is T && !c.destroyed) return (T)(object)c;
 			return default(T);
 		}
-		public Component GetComponent(Type type) {
-			foreach (Component c in components) if (type.IsInstanceOfType(c) && !c.destroyed) return c;
-			return null;
-		}
 		public Component GetComponent(string type) {
 			foreach (Component c in components) if (c.GetType().Name == type && !c.destroyed) return c;
 			return null;
 		}
-		public T[] GetComponentsInChildren<T>(bool includeInactive = false) {
-			List<T> found = new List<T>();
-			Collect(transform, found, includeInactive);
-			return found.ToArray();
-		}
-		static void Collect<T>(Transform t, List<T> found, bool inactive) {
-			if (!inactive && !t.gameObject.active_self) return;
-			foreach (Component c in t.gameObject.components) if (c is T && !c.destroyed) found.Add((T)(object)c);
-			foreach (Transform child in t.children) Collect(child, found, inactive);
-		}
-
-		// Active objects only, by name; "a/b" looks b up under an active a.
+		// Active objects only, by name.
 		public static GameObject Find(string name) {
-			string[] path = name.Split('/');
-			foreach (GameObject go in Engine.objects.ToArray()) {
-				if (go.name != path[0] || go.destroyed || go.is_asset || !go.activeInHierarchy) continue;
-				Transform t = go.transform;
-				for (int i = 1; i < path.Length && t != null; i++) t = t.Find(path[i]);
-				if (t != null && t.gameObject.activeInHierarchy) return t.gameObject;
+			foreach (GameObject go in Engine.objects) {
+				if (go.name == name && go.activeInHierarchy) return go;
 			}
 			return null;
 		}
@@ -128,8 +100,6 @@ namespace UnityEngine {
 		public override string name { get { return owner.name; } set { owner.name = value; } }
 		public T GetComponent<T>() { return owner.GetComponent<T>(); }
 		public Component GetComponent(string type) { return owner.GetComponent(type); }
-		public Component GetComponent(Type type) { return owner.GetComponent(type); }
-		public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return owner.GetComponentsInChildren<T>(includeInactive); }
 	}
 
 	public class Transform : Component, IEnumerable {
@@ -139,12 +109,10 @@ namespace UnityEngine {
 		public Quaternion localRotation = Quaternion.identity;
 		public Vector3 localScale = Vector3.one;
 
-		public Transform parent { get { return parent_t; } set { SetParent(value, true); } }
-		public Transform root { get { Transform t = this; while (t.parent_t != null) t = t.parent_t; return t; } }
+		public Transform parent { get { return parent_t; } }
 		public int childCount { get { return children.Count; } }
 		public Transform GetChild(int i) { return children[i]; }
 
-		public void SetParent(Transform p) { SetParent(p, true); }
 		public void SetParent(Transform p, bool worldPositionStays) {
 			Vector3 pos = position; Quaternion rot = rotation; Vector3 scale = lossyScale;
 			bool was = gameObject.activeInHierarchy;
@@ -156,7 +124,7 @@ namespace UnityEngine {
 				Vector3 ps = p != null ? p.lossyScale : Vector3.one;
 				localScale = new Vector3(scale.x / ps.x, scale.y / ps.y, scale.z / ps.z);
 			}
-			if (was != gameObject.activeInHierarchy) Engine.ActiveChanged(gameObject, was, true);
+			if (was != gameObject.activeInHierarchy) Engine.ActiveChanged(gameObject, was);
 		}
 
 		public Vector3 lossyScale { get { return parent_t == null ? localScale : Vector3.Scale(parent_t.lossyScale, localScale); } }
@@ -169,10 +137,8 @@ namespace UnityEngine {
 			get { return parent_t == null ? localRotation : parent_t.rotation * localRotation; }
 			set { localRotation = parent_t == null ? value : Quaternion.Inverse(parent_t.rotation) * value; }
 		}
-		public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
 		public Vector3 up { get { return rotation * Vector3.up; } set { rotation = Quaternion.FromToRotation(Vector3.up, value); } }
 		public Vector3 forward { get { return rotation * Vector3.forward; } }
-		public Vector3 right { get { return rotation * Vector3.right; } }
 
 		public Vector3 TransformPoint(Vector3 p) { return position + rotation * Vector3.Scale(lossyScale, p); }
 		public Vector3 InverseTransformPoint(Vector3 p) {
@@ -188,7 +154,6 @@ namespace UnityEngine {
 			Vector3 d = target - position;
 			if (d.magnitude > 1e-5f) rotation = Quaternion.LookRotation(d, Vector3.up);
 		}
-		public void LookAt(Transform target) { LookAt(target.position); }
 
 		// A child by name, active or not; "a/b" walks down.
 		public Transform Find(string name) {
@@ -227,7 +192,6 @@ namespace UnityEngine {
 		public Coroutine StartCoroutine(IEnumerator routine) { return Engine.StartCoroutine(this, routine); }
 		public void Invoke(string method, float time) { Engine.AddInvoke(this, method, time, -1f); }
 		public void InvokeRepeating(string method, float time, float rate) { Engine.AddInvoke(this, method, time, rate); }
-		public void CancelInvoke() { Engine.CancelInvoke(this, null); }
 		public void CancelInvoke(string method) { Engine.CancelInvoke(this, method); }
 	}
 

@@ -72,7 +72,6 @@ namespace UnityEngine {
 
 		public static void OpenURL(string url) { lastOpenedURL = url; }
 		public static void LoadLevel(string name) { Engine.RequestLoad(name); }
-		public static void LoadLevel(int index) { Engine.RequestLoad(index); }
 		public static AsyncOperation LoadLevelAsync(string name) { Engine.RequestLoad(name); return new AsyncOperation(); }
 		internal static void Reset() { loadedLevelName = ""; lastOpenedURL = null; systemLanguage = SystemLanguage.English; }
 	}
