@@ -15,9 +15,10 @@ public static partial class Scenes {
 			Vector3 area = new Vector3(50f * i, 1.3f, 0f);
 			GameObject cam = cameras[i] = Obj("camera_" + i);
 			Add<Camera>(cam, c => c.orthographicSize = 8f);
+			Add<CameraDepthSorting>(cam);
 			cam.transform.position = area + new Vector3(0f, 28.7f, -20f);
 			cam.transform.LookAt(area);
-			Obj("DiscoVariant", cam, false);
+			Add<DiscoVariantController>(Add<SpriteRenderer>(Obj("DiscoVariant", cam, false)).gameObject, d => d.colors = player_colors);
 			Obj("Snow", cam, false);
 
 			// A mixto stands 1.5 above its spawner (y 2.8) within its 16 x 10 area; the box spans
@@ -74,7 +75,7 @@ public static partial class Scenes {
 		for (int i = 1; i <= 3; i++) {
 			Add<Animator>(Ui("life_" + i, ui));
 			GameObject bomb = Ui("bombs_" + i, ui);
-			Ui("frozen", Ui("freezemask", bomb, false));
+			((RectTransform)Ui("frozen", Ui("freezemask", bomb, false)).transform).sizeDelta = new Vector2(120f, 150f);
 			Ui("blocked", bomb, false);
 			Add<ItemController>(bomb);
 		}

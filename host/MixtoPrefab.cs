@@ -7,14 +7,15 @@ public static partial class Scenes {
 		Add<Mixto>(m, x => x.colors = mixto_colors);
 		Add<Animator>(m);
 		Add<BoxCollider>(m, b => b.size = new Vector3(1.5f, 2f, 1.5f));
-		Add<SpriteRenderer>(Obj("shadow", m)).transform.localPosition = new Vector3(0, -2.5f, -0.15f);
+		Add<ShadowFix>(Add<SpriteRenderer>(Obj("shadow", m)).gameObject).transform.localPosition = new Vector3(0, -2.5f, -0.15f);
 		GameObject bg = Obj("bg", m);
 		Add<SpriteRenderer>(bg);
 		GameObject hats = Obj("hats", bg);
 		for (int i = 0; i < 8; i++) Add<SpriteRenderer>(Obj("wooly_hat_" + i, hats, false));
 		Add<SpriteRenderer>(Obj("fg", m));
 		Add<SpriteRenderer>(Obj("face", m));
-		Obj("extra_3", m, false);
+		GameObject googly = Obj("extra_3", m, false);
+		for (int i = 0; i < 2; i++) Add<GooglyEyesScript>(Obj("eye_" + i, googly));
 		Obj("dwi", Obj("extra_1", m, false));
 		return Engine.MakeAsset(m);
 	}

@@ -7,9 +7,10 @@ public static partial class Scenes {
 	public static void Solo() {
 		GameObject cam = Obj("camera_0");
 		Add<Camera>(cam, c => c.orthographicSize = 5f);
+		Add<CameraDepthSorting>(cam);
 		cam.transform.position = new Vector3(0, 20, 0);
 		cam.transform.rotation = Quaternion.Euler(90, 0, 0);
-		Obj("DiscoVariant", cam, false);
+		Add<DiscoVariantController>(Add<SpriteRenderer>(Obj("DiscoVariant", cam, false)).gameObject, d => d.colors = player_colors);
 		Obj("Snow", cam, false);
 		Add<Camera>(Obj("bg_camera"));
 		GameObject ground = Obj("ground");
@@ -44,9 +45,9 @@ public static partial class Scenes {
 
 		// The UI that SoloChallenge looks up under main_ui.
 		GameObject ui = Ui("MainUI");
-		Label("SelectMsg", ui, false);
-		Ui("dwi", Ui("FoundFx", ui, false), false);
-		Label("Timer", ui);
+		Add<AutoHide>(Label("SelectMsg", ui, false).gameObject, h => h.delay = 2f);
+		Ui("dwi", Add<AutoHide>(Ui("FoundFx", ui, false), h => h.delay = 2f).gameObject, false);
+		Add<TimerColor>(Label("Timer", ui).gameObject, t => t.colors = new[] { Color.white, Color.red });
 		GameObject pre = Ui("PreScreen", ui, false);
 		foreach (string t in new[] { "level", "reward", "CountDown" }) Label(t, pre);
 		Ui("whocares_txt", pre, false);

@@ -2,37 +2,44 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using Challenge = SoloChallenge.Challenge;
 
-static class Angles {
-	// The z angle of a rotation, between -180 and 180.
-	public static float Z(Transform t) { float z = t.rotation.eulerAngles.z; return z > 180f ? z - 360f : z; }
+static class Motion {
+	// The z angle of a local rotation, between -180 and 180.
+	public static float Z(Transform t) { float z = t.localRotation.eulerAngles.z; return z > 180f ? z - 360f : z; }
+	// A value read after each of so many frames.
+	public static float[] Sample(int frames, System.Func<float> read) { return Enumerable.Range(0, frames).Select(i => { Engine.Step(); return read(); }).ToArray(); }
+	// The values reach to within slack of min and of max, never past them.
+	public static void Span(float[] v, float min, float max, float slack) {
+		Assert.InRange(v.Min(), min - 0.01f, min + slack);
+		Assert.InRange(v.Max(), max - slack, max + 0.01f);
+	}
 }
 
 // Timed hiding: what goes away by itself.
 public class TimedHidingTests : GameTest {
 	[Fact]
-	public void Job18_AutoHide_HidesAfterItsDelayCountedFromEachShow() {
-		GameObject note = Scenes.Ui("Notice");
-		Engine.Build(() => Scenes.Add<AutoHide>(note, a => a.delay = 2f));
-		Frames(1.9f);
-		Assert.True(note.activeSelf);
-		Frames(0.2f);
-		Assert.False(note.activeSelf);
-
-		note.SetActive(true);
-		Frames(1f);
-		note.SetActive(false);
-		note.SetActive(true);
-		Frames(1.5f);
-		Assert.True(note.activeSelf);
-		Frames(0.6f);
-		Assert.False(note.activeSelf);
+	public void Job18_AutoHide_MessagesHideTwoSecondsAfterEachShow() {
+		foreach (int mode in new[] { 0, 2 }) {
+			Transform ui = ScreenTests.LoadGame(mode);
+			foreach (string name in new[] { "SelectMsg", "FoundFx" }) {
+				GameObject note = ui.Find(name).gameObject;
+				note.SetActive(true);
+				Frames(1f);
+				note.SetActive(false);
+				note.SetActive(true);
+				Frames(1.9f);
+				Assert.True(note.activeSelf);
+				Frames(0.2f);
+				Assert.False(note.activeSelf);
+			}
+		}
 	}
 
 	[Fact]
-	public void Job18_MixtoShowTimeOut_HidesFiveSecondsAfterEachShow() {
-		GameObject show = Scenes.Obj("MixtoShow");
-		Scenes.Add<MixtoShowTimeOut>(show);
+	public void Job18_MixtoShowTimeOut_TheFugitiveHidesFiveSecondsAfterEachShow() {
+		ScreenTests.LoadGame();
+		GameObject show = Find("Canvas").transform.Find("MixtoShow").gameObject;
 		for (int round = 0; round < 2; round++) {
 			show.SetActive(true);
 			Frames(4.9f);
@@ -68,34 +75,28 @@ public class TimedHidingTests : GameTest {
 }
 
 // UI motion: swinging, pulsing, scrolling and spinning elements.
-public class UiMotionTests : GameTest {
+public class UiMotionTests : SoloTest {
 	[Fact]
-	public void Job18_UiFxSimple_SwingsAndPulsesWithinItsRange() {
-		GameObject button = Scenes.Ui("PlayButton");
-		((RectTransform)button.transform).sizeDelta = new Vector2(100, 50);
-		GameObject inner = Scenes.Ui("Image", button);
-		((RectTransform)inner.transform).sizeDelta = new Vector2(40, 40);
-		Scenes.Add<UiFxSimple>(button, f => {
-			f.maximum_rotation_out = 15; f.rotation_speed_out = 3; f.maximum_scale_x_out = 0.2f; f.maximum_scale_y_out = 0.2f; f.scale_speed_out = 2;
-			f.maximum_rotation_in = 30; f.rotation_speed_in = 5; f.maximum_scale_x_in = 0.5f; f.scale_speed_in = 4;
-		});
-		float[] angles = new float[150], widths = new float[150], inner_angles = new float[150], inner_widths = new float[150];
-		for (int i = 0; i < 150; i++) {
-			Engine.Step();
-			angles[i] = Angles.Z(button.transform);
-			widths[i] = ((RectTransform)button.transform).sizeDelta.x;
-			inner_angles[i] = Angles.Z(inner.transform);
-			inner_widths[i] = ((RectTransform)inner.transform).sizeDelta.x;
-		}
-		Assert.InRange(angles.Min(), -15.01f, -14f);
-		Assert.InRange(angles.Max(), 14f, 15.01f);
-		Assert.InRange(widths.Min(), 79.99f, 81f);
-		Assert.InRange(widths.Max(), 119f, 120.01f);
-		Assert.InRange(inner_angles.Min(), -30.01f, -28f);
-		Assert.InRange(inner_angles.Max(), 28f, 30.01f);
-		Assert.InRange(inner_widths.Min(), 19.99f, 21f);
-		Assert.InRange(inner_widths.Max(), 59f, 60.01f);
-		Assert.Equal(40f, ((RectTransform)inner.transform).sizeDelta.y);
+	public void Job18_UiFxSimple_TheModsButtonSwingsAndFlashesWhileAnUnlockIsNew() {
+		Boot();
+		Menu.createGame();
+		Frames(1f);
+		Image img = Find("ModsButton").GetComponent<Image>();
+		Motion.Span(Motion.Sample(100, () => { Assert.Equal(Color.white, img.color); return Motion.Z(img.transform); }), -8f, 8f, 0.5f);
+		GlobalManager.unlock_marker = true;
+		Motion.Span(Motion.Sample(50, () => img.color.g), 0.25f, 0.94f, 0.05f);
+	}
+
+	[Fact]
+	public void UiFxSimple_PulsesAndSwingsAnInnerImageWithinRange() {
+		RectTransform rt = (RectTransform)Scenes.Ui("PlayButton").transform, inner = (RectTransform)Scenes.Ui("Image", rt.gameObject).transform;
+		rt.sizeDelta = new Vector2(100, 50);
+		inner.sizeDelta = new Vector2(40, 40);
+		Scenes.Add<UiFxSimple>(rt.gameObject, f => { f.maximum_scale_x_out = f.maximum_scale_y_out = 0.2f; f.scale_speed_out = 2; f.maximum_rotation_in = 30; f.rotation_speed_in = 5; f.maximum_scale_x_in = 0.5f; f.scale_speed_in = 4; });
+		Motion.Span(Motion.Sample(150, () => rt.sizeDelta.x), 80f, 120f, 1f);
+		Motion.Span(Motion.Sample(150, () => Motion.Z(inner)), -30f, 30f, 2f);
+		Motion.Span(Motion.Sample(150, () => inner.sizeDelta.x), 20f, 60f, 1f);
+		Assert.Equal(40f, inner.sizeDelta.y);
 	}
 
 	[Fact]
@@ -103,17 +104,9 @@ public class UiMotionTests : GameTest {
 		RectTransform stripes = (RectTransform)Scenes.Ui("Stripes").transform;
 		stripes.anchoredPosition = new Vector2(272, 272);
 		Scenes.Add<UiFxDisplaceInfinite>(stripes.gameObject);
-		float last = 272;
-		int restarts = 0;
-		for (int i = 0; i < 60; i++) {
-			Engine.Step();
-			Vector2 p = stripes.anchoredPosition;
-			Assert.Equal(p.x, p.y);
-			Assert.InRange(p.x, -288f, 272f);
-			if (p.x > last) { restarts++; Assert.Equal(272f, p.x); }
-			last = p.x;
-		}
-		Assert.Equal(1, restarts);
+		float[] x = Motion.Sample(60, () => { Vector2 p = stripes.anchoredPosition; Assert.Equal(p.x, p.y); return p.x; });
+		Assert.All(x, v => Assert.InRange(v, -288f, 272f));
+		Assert.Equal(new[] { 272f }, Enumerable.Range(1, 59).Where(i => x[i] > x[i - 1]).Select(i => x[i]));
 
 		// Set the other way, it moves right only, its height fixed.
 		RectTransform band = (RectTransform)Scenes.Ui("Band").transform;
@@ -137,24 +130,23 @@ public class UiMotionTests : GameTest {
 	}
 
 	[Fact]
-	public void Job18_GooglyEyes_WobbleAndSpinWhenTheDeviceTiltsRight() {
-		GameObject eye = Scenes.Obj("eye_left");
-		Scenes.Add<GooglyEyesScript>(eye);
-		float[] wobble = new float[40];
-		for (int i = 0; i < 40; i++) { Engine.Step(); wobble[i] = Angles.Z(eye.transform); }
-		Assert.InRange(wobble.Min(), -20.01f, -15f);
-		Assert.InRange(wobble.Max(), 15f, 20.01f);
+	public void Job18_GooglyEyes_TheMixtosEyesWobbleAndSpinWhenTheDeviceTiltsRight() {
+		LoadSolo();
+		GlobalManager.extras[3] = true;
+		NextRound(Challenge.Find);
+		Transform eye = M(1).transform.Find("extra_3/eye_1");
+		Motion.Span(Motion.Sample(40, () => Motion.Z(eye)), -20f, 20f, 5f);
 
 		// Each physics step of a tilt restarts the spin at its fastest, about 49 degrees a step.
 		Input.acceleration = new Vector3(1, 0, 0);
-		float before = eye.transform.rotation.eulerAngles.z;
+		float before = eye.localRotation.eulerAngles.z;
 		Engine.Step(0.021f);
-		Assert.InRange((eye.transform.rotation.eulerAngles.z - before + 360f) % 360f, 45f, 50f);
+		Assert.InRange((eye.localRotation.eulerAngles.z - before + 360f) % 360f, 45f, 50f);
 	}
 }
 
 // Camera and background: the cameras, the backdrop and what lies on the ground.
-public class CameraAndBackgroundTests : GameTest {
+public class CameraAndBackgroundTests : SoloTest {
 	[Fact]
 	public void Job18_ScrollTexture_TheMenuBackgroundZoomsOnCreateGame() {
 		Boot();
@@ -179,37 +171,43 @@ public class CameraAndBackgroundTests : GameTest {
 
 	[Fact]
 	public void Job18_Cameras_SortSpritesOrthographically() {
-		Camera cam = Scenes.Add<Camera>(Scenes.Obj("Camera_1"));
-		Scenes.Add<CameraDepthSorting>(cam.gameObject);
-		Assert.Equal(TransparencySortMode.Orthographic, cam.transparencySortMode);
+		ScreenTests.LoadGame(2);
+		Assert.Equal(TransparencySortMode.Orthographic, Camera.main.transparencySortMode);
+		ScreenTests.LoadGame();
+		Assert.All(Find("GameMode").GetComponent<FugitiveController>().cameras, c => Assert.Equal(TransparencySortMode.Orthographic, c.GetComponent<Camera>().transparencySortMode));
 	}
 
 	[Fact]
-	public void Job18_Disco_SpinsBackAndForthAndChangesColourWithTheBeat() {
-		Color[] colors = { Color.red, Color.green, new Color(0, 0, 1) };
-		GameObject ball = Scenes.Obj("disco");
-		SpriteRenderer sprite = Scenes.Add<SpriteRenderer>(ball);
-		Scenes.Add<DiscoVariantController>(ball, d => d.colors = colors);
-		float[] z = new float[300];
-		for (int i = 0; i < 300; i++) { Engine.Step(); z[i] = Angles.Z(ball.transform); }
-		int turns = Enumerable.Range(2, 298).Count(i => (z[i] - z[i - 1]) * (z[i - 1] - z[i - 2]) < 0);
-		Assert.InRange(turns, 3, 10);
-		Assert.Contains(sprite.color, colors);
+	public void Job18_Disco_TheDiscoStyleSpinsBackAndForthAndChangesColourWithTheBeat() {
+		foreach (int mode in new[] { 2, 0 }) {
+			ScreenTests.LoadGame(mode, 0, 3, 1);
+			GameObject ball = Camera.main.transform.Find("DiscoVariant").gameObject;
+			float[] z = Motion.Sample(300, () => Motion.Z(ball.transform));
+			Assert.InRange(Enumerable.Range(2, 298).Count(i => (z[i] - z[i - 1]) * (z[i - 1] - z[i - 2]) < 0), 3, 10);
+			Assert.Contains(ball.GetComponent<SpriteRenderer>().color, Scenes.player_colors);
+		}
 	}
 
 	[Fact]
-	public void Job18_ShadowFix_FollowsAHeldOrFlyingMixtoOnTheGround() {
-		GameObject mixto = Scenes.Obj("mixto_0");
-		Mixto m = Scenes.Add<Mixto>(mixto);
-		m.enabled = false;
-		GameObject shadow = Scenes.Obj("shadow", mixto);
-		Scenes.Add<ShadowFix>(shadow);
-		mixto.transform.position = new Vector3(2, 3, 4);
+	public void Job18_ShadowFix_AHeldOrFlyingMixtosShadowStaysOnTheGround() {
+		LoadSolo();
+		NextRound(Challenge.Find);
+		Mixto m = M(1);
+		Transform shadow = m.transform.Find("shadow");
+		Frames(0.5f);
+		Assert.Equal(-2.5f, shadow.localPosition.y, 3);
+		Press(PointOn(m));
 		Frames(0.1f);
-		Assert.Equal(new Vector3(2, 3, 4), shadow.transform.position);
-		m.flying = true;
+		Input.mousePosition += new Vector3(100, 0, 0);
 		Frames(0.1f);
-		Assert.Equal(new Vector3(2, 0.3f, 3.85f), shadow.transform.position);
+		Assert.True(m.handling && m.transform.position.y == 4f);
+		Assert.Equal(new Vector3(m.transform.position.x, 0.3f, m.transform.position.z - 0.15f), shadow.position);
+		Release();
+		Flick(m);
+		Frames(0.5f);
+		Assert.True(m.flying && m.transform.position.y > 6f);
+		// Under it on the ground, but for the mixto's move in the frame since.
+		Assert.InRange(Vector3.Distance(new Vector3(m.transform.position.x, 0.3f, m.transform.position.z - 0.15f), shadow.position), 0f, 0.5f);
 	}
 
 	[Fact]
@@ -241,9 +239,9 @@ public class CameraAndBackgroundTests : GameTest {
 
 	[Fact]
 	public void Job18_FragileScreens_ShowOneCrackOnActivateAndNoneOnDeactivate() {
-		GameObject screens = Scenes.Obj("FragileScreens");
-		GameObject[] cracks = Enumerable.Range(0, 3).Select(i => Scenes.Obj("sprite_" + i, screens, false)).ToArray();
-		ExtraController extra = Scenes.Add<ExtraController>(screens);
+		ScreenTests.LoadGame();
+		ExtraController extra = Find("FragileScreens").GetComponent<ExtraController>();
+		GameObject[] cracks = Enumerable.Range(0, 3).Select(i => extra.transform.Find("sprite_" + i).gameObject).ToArray();
 		extra.Activate(0);
 		Assert.Single(cracks, c => c.activeSelf);
 		extra.Activate(1);

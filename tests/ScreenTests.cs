@@ -4,73 +4,67 @@ using UnityEngine.UI;
 using Xunit;
 
 public class ScreenTests : GameTest {
-	// The end screen's score board: a column a player, a point a set, laid out for four players
-	// and three sets.
-	static GameObject ScoreBoard() {
-		GameObject screen = Scenes.Ui("ScoreScreen", null, false);
-		GameObject scores = Scenes.Ui("scores", screen);
-		for (int i = 0; i < 4; i++) {
-			GameObject score = Scenes.Ui("score_" + i, scores);
-			score.transform.localPosition = new Vector3(200 * i, 0, 0);
-			for (int j = 1; j <= 3; j++) Scenes.Ui("point_" + j, score).transform.localPosition = new Vector3(0, -100 * j, 0);
-		}
-		Scenes.Add<ScoreScreenController>(screen);
-		return screen;
+	// The mode's scene as a phone of a two-player game loads it (the game boots the first time); its MainUI.
+	public static Transform LoadGame(int mode = 0, int my_id = 0, int duration = 3, int variant = 0) {
+		if (!Find("GameManager")) Boot();
+		NetworkManager.player_count = 2;
+		NetworkManager.my_player_id = my_id;
+		GlobalManager.current_mode = mode;
+		GlobalManager.current_duration = duration;
+		GlobalManager.current_variant = variant;
+		Engine.LoadScene("game_" + mode);
+		Frames(0.1f);
+		return Find("MainUI").transform;
 	}
 
 	[Fact]
-	public void Job17_ScoreScreen_ShowsAColumnAPlayerAndAPointASetCentred() {
-		NetworkManager.player_count = 2;
-		GlobalManager.current_duration = 1;
-		GameObject screen = ScoreBoard();
-		screen.SetActive(true);
-		Frames(0.1f);
-		Transform scores = screen.transform.Find("scores");
-		Assert.Equal(new[] { true, true, false, false }, new[] { 0, 1, 2, 3 }.Select(i => scores.Find("score_" + i).gameObject.activeSelf));
-		Assert.Equal(new[] { true, false, false }, new[] { 1, 2, 3 }.Select(j => scores.Find("score_0").Find("point_" + j).gameObject.activeSelf));
-		// The two columns sit where the middle of four did, the one point where the middle of three.
-		Assert.Equal(300f, (scores.Find("score_0").position.x + scores.Find("score_1").position.x) / 2, 3);
-		Assert.Equal(-200f, scores.Find("score_1").Find("point_1").position.y, 3);
+	public void Job17_ScoreScreens_ShowAColumnAPlayerAndAPointASetCentred() {
+		Transform ui = LoadGame(0, 0, 1);
+		foreach (string name in new[] { "ScoresScreen", "EndScreen" }) {
+			ui.Find(name).gameObject.SetActive(true);
+			Frames(0.1f);
+			Transform scores = ui.Find(name + "/scores");
+			Assert.Equal(new[] { true, true, false, false }, new[] { 0, 1, 2, 3 }.Select(i => scores.Find("score_" + i).gameObject.activeSelf));
+			Assert.All(new[] { 0, 1 }, i => Assert.Equal(new[] { true, false, false }, new[] { 1, 2, 3 }.Select(j => scores.Find("score_" + i + "/point_" + j).gameObject.activeSelf)));
+			// The columns centred where four were (0..450), the point where three were (60..180).
+			Assert.Equal(225f, (scores.Find("score_0").position.x + scores.Find("score_1").position.x) / 2 - ui.position.x, 3);
+			Assert.Equal(120f, scores.Find("score_1/point_1").position.y - ui.position.y, 3);
+		}
 	}
 
 	[Fact]
 	public void Job17_Indicator_ShowsOnlyOverTheLocalPlayer() {
-		NetworkManager.my_player_id = 1;
-		GameObject[] marks = new GameObject[4];
-		for (int i = 0; i < 4; i++) Scenes.Add<IndicatorController>(marks[i] = Scenes.Obj("Indicator", Scenes.Obj("P" + (i + 1))));
-		Frames(0.1f);
-		Assert.Equal(new[] { false, true, false, false }, marks.Select(m => m.activeSelf));
+		Transform ui = LoadGame(0, 1);
+		Assert.Equal(new[] { false, true, false, false }, new[] { 1, 2, 3, 4 }.Select(i => ui.Find("P" + i + "/indicator").gameObject.activeSelf));
 	}
 
 	[Fact]
-	public void Job17_ItemCooldown_FreezesTheItemAndShrinksItsMaskUntilItEnds() {
-		GameObject bomb = Scenes.Ui("bomb_1");
-		RectTransform frozen = (RectTransform)Scenes.Ui("frozen", Scenes.Ui("freezemask", bomb)).transform;
-		frozen.sizeDelta = new Vector2(120, 150);
-		GameObject blocked = Scenes.Ui("blocked", bomb);
-		ItemController item = Scenes.Add<ItemController>(bomb);
-		Frames(0.1f);
-		Assert.False(blocked.activeSelf);
-
-		// The controller blocks its items when a bomb is used, as blockBombs does.
-		item.startCooldown(3f);
-		GlobalManager.items_blocked = true;
-		Frames(1.5f);
-		Assert.True(blocked.activeSelf && frozen.parent.gameObject.activeSelf && GlobalManager.items_blocked);
-		Assert.Equal(75f, frozen.sizeDelta.y, 0);
-		Assert.Equal(120f, frozen.sizeDelta.x);
-		Frames(1.6f);
-		Assert.False(blocked.activeSelf || frozen.parent.gameObject.activeSelf || GlobalManager.items_blocked);
+	public void Job17_ItemCooldown_ABombFreezesTheOthersAndShrinksTheirMasksUntilItEnds() {
+		Boot();
+		Phones.Match(GameMode.Run, 2);
+		Phones.Play(7f, 2);
+		Transform ui = Find("MainUI").transform;
+		Find("GameMode").GetComponent<FugitiveController>().throwBomb();
+		Phones.Play(3f, 2);
+		Assert.True(GlobalManager.items_blocked && !ui.Find("bombs_3").gameObject.activeSelf);
+		foreach (string bomb in new[] { "bombs_1", "bombs_2" }) {
+			RectTransform frozen = (RectTransform)ui.Find(bomb + "/freezemask/frozen");
+			Assert.True(ui.Find(bomb + "/blocked").gameObject.activeSelf && frozen.parent.gameObject.activeSelf);
+			// Half the six-second cooldown, half the mask.
+			Assert.Equal(75f, frozen.sizeDelta.y, 0);
+			Assert.Equal(120f, frozen.sizeDelta.x);
+		}
+		Phones.Play(3.1f, 2);
+		Assert.False(GlobalManager.items_blocked);
+		Assert.All(new[] { "bombs_1", "bombs_2" }, b => Assert.False(ui.Find(b + "/blocked").gameObject.activeSelf || ui.Find(b + "/freezemask").gameObject.activeSelf));
 	}
 
 	[Fact]
 	public void Job17_TimerColour_TurnsToTheWarningColourFromFiveSeconds() {
-		Text timer = Scenes.Label("Timer", Scenes.Ui("MainUI"));
-		Scenes.Add<TimerColor>(timer.gameObject, t => t.colors = new[] { Color.white, Color.red });
-		foreach (var c in new[] { new { text = "", color = Color.white }, new { text = "6", color = Color.white }, new { text = "5", color = Color.red }, new { text = "0", color = Color.red } }) {
-			timer.text = c.text;
-			Frames(0.1f);
-			Assert.Equal(c.color, timer.color);
+		foreach (int mode in new[] { 0, 2 }) {
+			Text timer = LoadGame(mode).Find("Timer").GetComponent<Text>();
+			string[] texts = { "", "6", "5", "0" };
+			Assert.Equal(new[] { Color.white, Color.white, Color.red, Color.red }, texts.Select(t => { timer.text = t; Engine.Step(); return timer.color; }));
 		}
 	}
 }

@@ -95,7 +95,6 @@ namespace UnityEngine {
 		public static string GetString(string key, string def = "") { object v; return values.TryGetValue(key, out v) && v is string ? (string)v : def; }
 		public static void SetString(string key, string value) { values[key] = value; }
 		public static void DeleteAll() { values.Clear(); }
-		public static void Save() { }
 	}
 
 	public static class Handheld {
@@ -113,7 +112,6 @@ namespace UnityEngine {
 	public class AudioClip : Object { public float length = 1f; }
 	public class TextAsset : Object { public string text = ""; }
 	public class RuntimeAnimatorController : Object { }
-	public class Texture : Object { }
 
 	// Reads the Resources folder beside the build output: a file's name without its extension is the
 	// asset's name, the extension gives its type; a folder is a sprite sheet.
