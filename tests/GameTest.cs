@@ -22,6 +22,7 @@ public abstract class GameTest {
 		GlobalManager.show_me_the_money = true;
 		GlobalManager.items_blocked = false;
 		GlobalManager.unlock_marker = false;
+		GlobalManager.extras_unlocks[1] = GlobalManager.extras_unlocks[3] = false;
 		NetworkManager.my_player_id = 0;
 		NetworkManager.player_count = 0;
 		NetworkManager.local_player_positions = null;
