@@ -36,7 +36,7 @@ public abstract class SoloTest : GameTest {
 		Assert.True(Solo.game_on);
 	}
 
-	protected static Vector3 ScreenOf(Vector3 w) { return new Vector3((w.x / (5f * 1280 / 720) + 1) * 640, (w.z / 5f + 1) * 360, 0); }
+	protected static Vector3 ScreenOf(Vector3 w) { return Phones.ScreenPoint(Camera.main, w); }
 
 	// A screen point on the mixto that no other mixto covers.
 	protected static Vector3 PointOn(Mixto m) {
