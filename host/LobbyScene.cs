@@ -2,7 +2,8 @@ using UnityEngine;
 using UnityEngine.UI;
 
 public static partial class Scenes {
-	// The menu's lobby: boards, wait screens, avatars and the slots that they are dragged onto.
+	// The menu's lobby: boards, wait screens, avatars and the slots that they are dragged onto; the
+	// board for n players holds slots 0 to n-1.
 	static void Lobby(MainMenuController mmc, GameObject canvas) {
 		mmc.boards = new GameObject[4];
 		mmc.wait_screens = new GameObject[4];
@@ -19,11 +20,14 @@ public static partial class Scenes {
 			int id = i;
 			Add<PlayerAvatarScript>(avatar, p => p.player_id = id);
 
-			GameObject slot = Obj("PlayerSlot_" + i);
-			slot.transform.position = new Vector3(-3f + 2f * i, 2f, 0);
-			Add<BoxCollider2D>(slot);
-			Add<SpriteRenderer>(slot);
-			Add<SlotScript>(slot, s => { s.position = id; s.colors = player_colors; });
+			for (int j = 0; j <= i; j++) {
+				int position = j;
+				GameObject slot = Obj("PlayerSlot_" + j, mmc.boards[i]);
+				slot.transform.position = new Vector3(-3f + 2f * j, 2f, 0);
+				Add<BoxCollider2D>(slot);
+				Add<SpriteRenderer>(slot);
+				Add<SlotScript>(slot, s => { s.position = position; s.colors = player_colors; });
+			}
 		}
 	}
 }

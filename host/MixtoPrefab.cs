@@ -19,4 +19,19 @@ public static partial class Scenes {
 		Obj("dwi", Obj("extra_1", m, false));
 		return Engine.MakeAsset(m);
 	}
+
+	// The effect prefab assets under fx/: the blasts end with their particles, the decals lie turned.
+	public static void FxPrefabs() {
+		foreach (string name in new[] { "Boom", "Fsss" }) {
+			GameObject fx = Obj(name);
+			Add<ParticleAutoDestroy>(fx, p => p.particle = Add<ParticleSystem>(fx));
+			Engine.RegisterAsset("fx/" + name, fx);
+		}
+		foreach (string name in new[] { "blast_decal", "shit_decal" }) {
+			GameObject decal = Obj(name);
+			Add<SpriteRenderer>(Obj("sprite", decal));
+			Add<BlastDecalAutoRotation>(decal);
+			Engine.RegisterAsset("fx/" + name, decal);
+		}
+	}
 }

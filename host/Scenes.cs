@@ -14,6 +14,7 @@ public static partial class Scenes {
 		Engine.RegisterScene("game_0", () => Game(0));
 		Engine.RegisterScene("game_1", () => Game(1));
 		Engine.RegisterScene("game_2", Solo);
+		Engine.Build(FxPrefabs);
 	}
 
 	// Helpers: a plain object, a UI object (RectTransform), a component with its inspector values.
@@ -68,7 +69,7 @@ public static partial class Scenes {
 	public static void Menu() {
 		Camera cam = Add<Camera>(Obj("MenuCamera"), c => c.orthographicSize = 5f);
 		cam.transform.position = new Vector3(0, 0, -10);
-		ScrollTexture bg = Add<ScrollTexture>(Obj("Background"), s => { s.large_interval = 4f; s.short_interval = 1f; s.speed_change_range = 1f; });
+		ScrollTexture bg = Add<ScrollTexture>(Obj("Background"), s => { s.speed_x = 1f; s.speed_y = 1f; s.large_interval = 4f; s.short_interval = 1f; s.speed_change_range = 1f; });
 		Add<Renderer>(bg.gameObject);
 
 		GameObject canvas = Ui("Canvas");
@@ -122,7 +123,7 @@ public static partial class Scenes {
 			int id = i;
 			Selector("extra_" + i, mod_page, s => { s.type = ModType.extra; s.id = id; s.group = id < 2 ? 1 : 2 + id; s.exclusive = id < 2; });
 		}
-		int[] durations = { 1, 3, 5 };
+		int[] durations = { 1, 2, 3 };
 		for (int i = 0; i < durations.Length; i++) {
 			int value = durations[i];
 			Selector("duration_" + value, mod_page, s => { s.type = ModType.duration; s.id = value; s.value = value; s.group = 9; s.exclusive = true; s.selected = value == 3; });
@@ -158,10 +159,10 @@ public static partial class Scenes {
 
 	static void Selector(string name, GameObject page, Action<ModSelectorScript> init) {
 		GameObject go = Ui(name, page);
-		Ui("selector", go, false);
+		GameObject highlight = Ui("selector", go, false);
 		Add<Image>(Ui("base", go));
 		Label("price", Ui("Pricetag", go));
 		Label("name", go);
-		Add(go, init);
+		highlight.SetActive(Add(go, init).selected);
 	}
 }

@@ -62,7 +62,9 @@ public static partial class Scenes {
 		Ui("ScoresScreen", ui, false);
 		GameObject end = Ui("EndScreen", ui, false);
 		foreach (string t in new[] { "time", "reward" }) Label(t, end);
-		foreach (string t in new[] { "yourtime_txt", "ExitButton", "RematchButton" }) Ui(t, end, false);
+		Ui("yourtime_txt", end, false);
+		Ui("ExitButton", end);
+		Ui("RematchButton", end);
 		for (int i = 1; i <= 3; i++) Add<Animator>(Ui("life_" + i, ui, i == 1));
 		GameObject bars = Ui("BarColor", Ui("PauseIcon", ui));
 		Ui("bar_1", bars);

@@ -11,7 +11,7 @@ using System.Threading;
 /// Finds and advertises rooms on the local network over UDP. The server answers every ping with
 /// "gameName|players"; the client pings each host address of this device's /24 network and keeps each
 /// answer in _details at its sender's index in _addresses. No broadcast, no interface listing:
-/// the device address comes from Network.player.ipAddress, and only loopback addresses are pinged.
+/// the device address comes from Network.player.ipAddress.
 /// </summary>
 public class LanManager {
 
@@ -151,8 +151,7 @@ public class LanManager {
         int count = _addresses.Count;
         for (int i = 0; i < count; i++) {
             IPAddress ip;
-            //this build only ever talks to loopback
-            if (IPAddress.TryParse(_addresses[i], out ip) && IPAddress.IsLoopback(ip)) {
+            if (IPAddress.TryParse(_addresses[i], out ip)) {
                 try {
                     s.SendTo(ping, new IPEndPoint(ip, port));
                 } catch (SocketException) {

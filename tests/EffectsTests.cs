@@ -142,6 +142,11 @@ public class UiMotionTests : SoloTest {
 		float before = eye.localRotation.eulerAngles.z;
 		Engine.Step(0.021f);
 		Assert.InRange((eye.localRotation.eulerAngles.z - before + 360f) % 360f, 45f, 50f);
+		// The spin lasts its 1.6 s: past 1.1 s it still turns one way, slowing, where a wobble would swing back.
+		Input.acceleration = Vector3.zero;
+		Frames(1.1f);
+		float[] z = Motion.Sample(13, () => eye.localRotation.eulerAngles.z);
+		Assert.All(Enumerable.Range(1, 12), i => Assert.InRange((z[i] - z[i - 1] + 360f) % 360f, 0.01f, 10f));
 	}
 }
 
@@ -155,6 +160,7 @@ public class CameraAndBackgroundTests : SoloTest {
 		Frames(2.1f);
 		Assert.Equal(2f, bg.localScale.x, 2);
 		Assert.Equal(2f, bg.localScale.y, 2);
+		Assert.NotEqual(0f, bg.GetComponent<Renderer>().material.mainTextureOffset.x);
 	}
 
 	[Fact]

@@ -184,7 +184,7 @@ public class LanLobbyTests : GameTest {
 	[Fact]
 	public void Job9_Lobby_PlayersJoinTakeSlotsAndTheModeStartsOnceAllHaveLoaded() {
 		Boot();
-		GlobalManager.current_duration = 5;
+		GlobalManager.current_duration = 2;
 		Net.StartServer();
 		Frames(0.2f);
 		Assert.True(Menu.avatars[0].activeSelf);
@@ -193,6 +193,7 @@ public class LanLobbyTests : GameTest {
 		Assert.True(Menu.avatars[1].activeSelf);
 		Assert.True(Menu.boards[1].activeSelf);
 		Assert.False(Menu.boards[0].activeSelf);
+		Assert.Null(Find("PlayerSlot_2"));  // only the shown board's slots can be taken
 
 		// The start button shows only once every player stands on a slot.
 		Phones.Drag(Menu.avatars[0], Find("PlayerSlot_1"));
@@ -206,7 +207,7 @@ public class LanLobbyTests : GameTest {
 		Menu.startGame();
 		Frames(0.5f);
 		Assert.Equal("game_0", Application.loadedLevelName);
-		Assert.Equal(5, Find("GameMode").GetComponent<FugitiveController>().sets_per_match);
+		Assert.Equal(2, Find("GameMode").GetComponent<FugitiveController>().sets_per_match);
 		Image display = Find("Canvas").transform.Find("MixtoShow/ui_mixto/bg").GetComponent<Image>();
 		Assert.Null(display.sprite);  // only the host has loaded
 		Phones.Gm.RPC("changeLevelComplete", RPCMode.All, 1);
@@ -216,12 +217,12 @@ public class LanLobbyTests : GameTest {
 	[Fact]
 	public void Job9_ChangeLevel_CarriesTheMatchSettingsAndLoadsTheModesScene() {
 		Boot();
-		Phones.Gm.RPC("changeLevel", RPCMode.All, 1, 3, 5, "0101");
+		Phones.Gm.RPC("changeLevel", RPCMode.All, 1, 3, 2, "0101");
 		Frames(0.1f);
 		Assert.Equal("game_1", Application.loadedLevelName);
 		Assert.Equal(1, GlobalManager.current_mode);
 		Assert.Equal(3, GlobalManager.current_variant);
-		Assert.Equal(5, GlobalManager.current_duration);
+		Assert.Equal(2, GlobalManager.current_duration);
 		Assert.Equal(new[] { false, true, false, true }, GlobalManager.extras);
 	}
 

@@ -17,11 +17,12 @@ public class ModsTests : MenuTest {
 		Assert.Equal("Fragile screens", SelectorText("extra_0", "name"));
 		Assert.Equal("?", SelectorText("extra_1", "name"));
 		Assert.False(Shown(Selector("extra_3").gameObject, "Pricetag"));
+		Assert.True(Shown(Selector("style_0").gameObject, "selector") && Shown(Selector("duration_3").gameObject, "selector"));
 
 		Selector("style_3").Select();
 		Selector("extra_0").Select();
 		Selector("extra_2").Select();
-		Selector("duration_5").Select();
+		Selector("duration_2").Select();
 		Frames(0.5f);
 		Assert.True(Bar.content.activeSelf);
 		Assert.Equal("style_3", Icon(0).sprite.name);
@@ -30,7 +31,7 @@ public class ModsTests : MenuTest {
 		Assert.False(Icon(3).gameObject.activeSelf);
 		Assert.Equal(900, ModIndicator.GetCost());
 		Assert.Equal("The undead walk among us", TextOf(Menu.mods_selector.transform.Find("option_text").gameObject));
-		Assert.Equal(5, GlobalManager.current_duration);
+		Assert.Equal(2, GlobalManager.current_duration);
 		Assert.True(GlobalManager.extras[0] && GlobalManager.extras[2]);
 	}
 

@@ -14,7 +14,7 @@ public class OldNetworkManagerTests : GameTest {
 		Scenes.Add<SoundManager>(go);
 		OLDNetworkManager old = Scenes.Add<OLDNetworkManager>(go);
 		Engine.Step();
-		for (int i = 0; i < 4; i++) Find("PlayerSlot_" + i).SetActive(false);
+		for (int b = 0; b < 4; b++) for (int i = 0; i <= b; i++) Menu.boards[b].transform.Find("PlayerSlot_" + i).gameObject.SetActive(false);
 		Frames(0.2f);
 		return old;
 	}

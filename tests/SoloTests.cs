@@ -252,5 +252,6 @@ public class SoloTests : SoloTest {
 		Assert.Equal("1250", TextAt("EndScreen/reward"));
 		Assert.Matches("^0[0-9]:[0-9][0-9]$", TextAt("EndScreen/time"));
 		Assert.True(UiOf("EndScreen/yourtime_txt").activeSelf);
+		Assert.True(UiOf("EndScreen/ExitButton").activeSelf && UiOf("EndScreen/RematchButton").activeSelf);
 	}
 }

@@ -35,6 +35,7 @@ public class StopModeTests : GameTest {
 		Assert.False(mixtos[0].GetComponent<Animator>().GetBool("explosive"));
 		Assert.Equal("heartbreak", Ui("life_3").GetComponent<Animator>().state);
 		Assert.Contains("boom", Sounds());
+		Assert.Null(Find("Boom(Clone)"));  // the blast's particles ended it
 		Assert.False(mixtos[15].exploded);
 		Assert.False(GlobalManager.extras_unlocks[1]);
 	}

@@ -45,6 +45,11 @@ namespace UnityEngine {
 			finally { building--; if (building == 0) FlushPending(); }
 		}
 
+		// host/ registers the prefab assets that the scripts load from Resources, by their path.
+		public static void RegisterAsset(string path, GameObject prefab) {
+			Resources.registered[path] = MakeAsset(prefab);
+		}
+
 		// Keeps a built object out of the scene, as a prefab asset that Instantiate copies.
 		public static GameObject MakeAsset(GameObject go) {
 			foreach (Transform t in Subtree(go.transform)) { objects.Remove(t.gameObject); t.gameObject.is_asset = true; }
@@ -94,11 +99,14 @@ namespace UnityEngine {
 			ForEachBehaviour(b => {
 				if (b.awoken && b.enabled && !b.started) { b.started = true; Call(b, "Start"); }
 			});
-			fixed_accumulator += Time.deltaTime;
+			float frame_dt = Time.deltaTime;
+			fixed_accumulator += frame_dt;
+			Time.deltaTime = Time.fixedDeltaTime;  // FixedUpdate sees the fixed step, as in Unity
 			while (Time.fixedDeltaTime > 0 && fixed_accumulator >= Time.fixedDeltaTime) {
 				fixed_accumulator -= Time.fixedDeltaTime;
 				ForEachBehaviour(b => { if (b.started && b.enabled) Call(b, "FixedUpdate"); });
 			}
+			Time.deltaTime = frame_dt;
 			MouseEvents();
 			ForEachBehaviour(b => { if (b.started && b.enabled) Call(b, "Update"); });
 			RunInvokes();

@@ -114,15 +114,19 @@ namespace UnityEngine {
 	public class RuntimeAnimatorController : Object { }
 
 	// Reads the Resources folder beside the build output: a file's name without its extension is the
-	// asset's name, the extension gives its type; a folder is a sprite sheet.
+	// asset's name, the extension gives its type; a folder is a sprite sheet. Prefabs are the ones
+	// that host/ registers.
 	public static class Resources {
 		static readonly Dictionary<string, Object> loaded = new Dictionary<string, Object>();
+		internal static readonly Dictionary<string, Object> registered = new Dictionary<string, Object>();
 		static string Root { get { return Path.Combine(AppContext.BaseDirectory, "Resources"); } }
 
 		public static Object Load(string path) { return Load(path, typeof(Object)); }
 		public static T Load<T>(string path) where T : Object { return Load(path, typeof(T)) as T; }
 
 		static Object Load(string path, Type type) {
+			Object prefab;
+			if (registered.TryGetValue(path, out prefab)) return type.IsInstanceOfType(prefab) ? prefab : null;
 			string dir = Path.GetDirectoryName(Path.Combine(Root, path));
 			if (!Directory.Exists(dir)) return null;
 			foreach (string file in Directory.GetFiles(dir, Path.GetFileName(path) + ".*")) {
@@ -158,7 +162,6 @@ namespace UnityEngine {
 				case ".wav": asset = new AudioClip(); break;
 				case ".controller": asset = new RuntimeAnimatorController(); break;
 				case ".txt": asset = new TextAsset { text = File.ReadAllText(file) }; break;
-				case ".prefab": asset = Engine.MakeAsset(new GameObject(name)); break;
 				default: return null;
 			}
 			asset.name = name;
