@@ -49,7 +49,8 @@ public class GooglyEyesScript : MonoBehaviour {
 			{
 				shake = false;
 				// Each finished spin schedules the next random one, two to nine whole seconds
-				// later.
+				// later; one still waiting from before a tilt is dropped.
+				StopAllCoroutines ();
 				StartCoroutine (RandomShake ());
 			}
 		} else {

@@ -454,15 +454,15 @@ public class MainMenuController : MonoBehaviour {
 
 	public void showFeedback() {
 		// With no saved time, the default of one day ago lets the first call show the prompt.
-		// Parse and ToString both use the current culture.
-		string lastFeedbackTime = PlayerPrefs.GetString("feedbacktime", System.DateTime.Now.AddDays(-1).ToString());
+		// Parse and ToString both use the invariant culture, so a change of region keeps it readable.
+		string lastFeedbackTime = PlayerPrefs.GetString("feedbacktime", System.DateTime.Now.AddDays(-1).ToString(System.Globalization.CultureInfo.InvariantCulture));
 		// Shows the prompt at most once per 24 hours. A prompt at 10:00 blocks another until 10:00
 		// the next day.
-		bool shouldShowFeedback = (System.DateTime.Now - System.DateTime.Parse(lastFeedbackTime)).TotalDays >= 1;
+		bool shouldShowFeedback = (System.DateTime.Now - System.DateTime.Parse(lastFeedbackTime, System.Globalization.CultureInfo.InvariantCulture)).TotalDays >= 1;
 		if(shouldShowFeedback) {
 			feedback.SetActive(true);
 			menu_state = MenuState.feedback;
-			PlayerPrefs.SetString("feedbacktime", System.DateTime.Now.ToString());
+			PlayerPrefs.SetString("feedbacktime", System.DateTime.Now.ToString(System.Globalization.CultureInfo.InvariantCulture));
 		}
 	}
 	

@@ -273,7 +273,7 @@ public class Mixto : MonoBehaviour
 		if (finger == -1) {
 			touch_pos = Input.mousePosition;
 		} else {
-			touch_pos = Input.GetTouch (finger).position;
+			touch_pos = System.Array.Find (Input.touches, t => t.fingerId == finger).position;
 		}
 		
 		// Check if who it's touching, set the touched object as his mixto
@@ -288,10 +288,9 @@ public class Mixto : MonoBehaviour
 
 				traverse_start_time = Time.time;
 				traverse_start_pos = transform.position;
+				flying = false;
 			}
 		}
-
-		flying = false;
 	}
 
 	void holdMe ()
@@ -348,7 +347,7 @@ public class Mixto : MonoBehaviour
 		
 		} else {
 			
-			screen = Input.GetTouch (holding_finger).position;
+			screen = System.Array.Find (Input.touches, t => t.fingerId == holding_finger).position;
 			if (screen.x >= Screen.width - border_limit) {
 				swipeMe (SwipeDirection.Right);
 			} else if (screen.x <= 0 + border_limit) {
@@ -731,7 +730,7 @@ public class Mixto : MonoBehaviour
 				delta_swipe = new Vector2 (screen.x, screen.y) - swipe_last_position [0];
 				delta_distance = (new Vector2 (screen.x, screen.y) - swipe_pre_last_position [0]).magnitude / SuperHelpers.ScreenPixelsPerCm;
 			} else {
-				screen = Input.GetTouch (finger).position;
+				screen = System.Array.Find (Input.touches, t => t.fingerId == finger).position;
 				delta_swipe = new Vector2 (screen.x, screen.y) - swipe_last_position [holding_finger];
 				delta_distance = (new Vector2 (screen.x, screen.y) - swipe_pre_last_position [holding_finger]).magnitude / SuperHelpers.ScreenPixelsPerCm;
 				

@@ -200,12 +200,11 @@ public class ModIndicator : MonoBehaviour{
 	}
 	
 	/// <summary>
-	/// Removing ascending indexes shifts later items down, so with duplicates the second stored
-	/// index no longer points at the match.
+	/// Removes from the last match back, so removing one does not shift the indexes still to go.
 	/// </summary>
 	public void FindAndRemove(int id, string type = "extra"){
 		List<int> indexes = FindItem(id, type);
-		for(int i = 0; i < indexes.Count; i++){
+		for(int i = indexes.Count - 1; i >= 0; i--){
 			RemoveItem(indexes[i]);
 		}
 	}
@@ -263,6 +262,7 @@ public class ModIndicator : MonoBehaviour{
 	}
 	
 	void StartPulsing(){
+		if(pulsing) return;
 		pulsing = true;
 		StartCoroutine(Pulse());
 	}

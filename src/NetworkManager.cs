@@ -141,8 +141,8 @@ public class NetworkManager : MonoBehaviour
     //this method is called  when a new slot is selected to check if the room is ready to start
     public void slotChanged(){
         ready=checkReady();
-        if(Network.isServer && ready){
-            sendPlayerPlacement();
+        if(Network.isServer){
+            if(ready) sendPlayerPlacement();
             menu_controller.start_button.SetActive(ready);
         }
     }
@@ -168,11 +168,11 @@ public class NetworkManager : MonoBehaviour
     //-------------------------------------------------------------------------
     public void StartServer()
     {
-        Network.InitializeServer(4, 12345, false);
+        NetworkConnectionError error = Network.InitializeServer(3, 12345, false);
         
 
         lan.CloseClient();
-        lan.StartServer(localPort, gameName);
+        if(error == NetworkConnectionError.NoError) lan.StartServer(localPort, gameName);
 
         menu_controller.conn_error.SetActive(false);
         menu_controller.no_games_found.SetActive(false);
@@ -254,7 +254,7 @@ public class NetworkManager : MonoBehaviour
             GameObject new_game=(GameObject)Instantiate(menu_controller.join_button,new Vector3(0,-yOffset,0),Quaternion.identity);
 
             new_game.transform.SetParent(menu_controller.game_list_content.transform,false);
-            menu_controller.game_list_content.GetComponent<RectTransform>().sizeDelta=new Vector2(1,i*82);
+            menu_controller.game_list_content.GetComponent<RectTransform>().sizeDelta=new Vector2(1,(i+1)*82);
 
             new_game.transform.Find("Text").GetComponent<Text>().text=hostList[i].gameName;
             new_game.GetComponent<JoinButtonScript>().game_index=i;

@@ -91,8 +91,8 @@ public class OLDNetworkManager : MonoBehaviour {
 		public void slotChanged () {
 				ready = checkReady ();
 
-				if (Network.isServer && ready) {
-						sendPlayerPlacement ();
+				if (Network.isServer) {
+						if (ready) sendPlayerPlacement ();
 						menu_controller.start_button.SetActive (ready);
 				}
 		}
@@ -108,8 +108,8 @@ public class OLDNetworkManager : MonoBehaviour {
 		}
 
 		public void StartServer () {
-				Network.InitializeServer (4, 12345, !Network.HavePublicAddress ());
-				MasterServer.RegisterHost (typeName, gameName);
+				if (Network.InitializeServer (3, 12345, !Network.HavePublicAddress ()) == NetworkConnectionError.NoError)
+						MasterServer.RegisterHost (typeName, gameName);
 				menu_controller.conn_error.SetActive (false);
 				sound.pop ();
 		}
@@ -166,7 +166,7 @@ public class OLDNetworkManager : MonoBehaviour {
 								new_butt.GetComponent<Button> ().onClick.AddListener (() => {
 										JoinServer (hostList [new_butt.GetComponent<JoinButtonScript> ().game_index], new_butt);
 								});
-								menu_controller.game_list_content.GetComponent<RectTransform> ().sizeDelta = new Vector2 (1, i * 90);
+								menu_controller.game_list_content.GetComponent<RectTransform> ().sizeDelta = new Vector2 (1, (i + 1) * 132);
 						}
 				}
 				refreshing = false;

@@ -11,7 +11,7 @@ public class PlayerAvatarScript : MonoBehaviour {
 	bool dragging;
 
 	void Start () {
-		dragged_player = player_id = 0;
+		dragged_player = 0;
 		drag_point = new Vector2 (0, 0);
 		dragging = false;
 	}

@@ -110,7 +110,7 @@ public class ScrollTexture : MonoBehaviour {
 
 		IEnumerator adjustDisplacement () {
 				float tiempo = Time.time;
-				while (Time.time - tiempo < this.zoom_time) {
+				while (Time.time - tiempo < this.displacement_time) {
 						speed_x -= displacement_decay;
 						yield return null;
 				}

@@ -80,7 +80,7 @@ public class SoundManager : MonoBehaviour {
             int slowest = net_delay[0];
 
             for(int i = 0; i < Network.connections.Length; i++) {
-                if(i > 0 && net_delay[i] > net_delay[i-1]) slowest = net_delay[i];
+                if(i > 0 && net_delay[i] > slowest) slowest = net_delay[i];
             }
             
             nv.RPC ("receiveSlowestAndPlay", RPCMode.AllBuffered, slowest);
@@ -111,6 +111,7 @@ public class SoundManager : MonoBehaviour {
         // Only the server drives the metronome; clients only react to playRemote.
         if(Network.isServer) {
             StartCoroutine(metronome(music_clip.length));
+            playing = true;
         }
     }
 
@@ -142,11 +143,10 @@ public class SoundManager : MonoBehaviour {
         Debug.Log("timeInTransit : " + timeInTransit);
 
         double newOffset = offset;
-        float latency = (float) AudioSettings.dspTime - (float) info.timestamp;
 
         // Subtracts the time already spent so that clients that received the call later start
         // sooner.
-        newOffset -= (latency + timeInTransit);
+        newOffset -= timeInTransit;
 
         GameObject.Find("Debug").GetComponent<Text>().text += "\nremote_time: " + Network.time +"\ntit: "+ (float) timeInTransit + "\nnewOffset : " + newOffset + "\ndsp: " + AudioSettings.dspTime + "\nsamplerate: " + AudioSettings.outputSampleRate;
 

@@ -71,8 +71,7 @@ public class UiFxSimple : MonoBehaviour {
         img = GetComponent<Image> ();
         rt_out = GetComponent<RectTransform>();
 
-        // The resting up direction is stored once so the tilt lerp always eases from the same
-        // place.
+        // The resting up direction is stored once.
         out_up = rt_out.up;
 
         if(transform.Find ("Image")) {
@@ -148,9 +147,9 @@ public class UiFxSimple : MonoBehaviour {
 
 	void FixedUpdate () {
         if(accelerometer_leveled) {
-            // Lerping from the fixed out_up eases only part of the way each tick, so the tilt
+            // Lerping from the current up eases only part of the way each tick, so the tilt
             // follows the device without jumping.
-            rt_out.up = Vector3.Lerp(out_up, new Vector3(-Input.acceleration.normalized.x,-Input.acceleration.normalized.y,0), Time.deltaTime * 11.5f);
+            rt_out.up = Vector3.Lerp(rt_out.up, new Vector3(-Input.acceleration.normalized.x,-Input.acceleration.normalized.y,0), Time.deltaTime * 11.5f);
 
             // Counting ends once the saved total goes past 100, so the stat is not written any
             // more after the unlock.

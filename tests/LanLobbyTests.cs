@@ -187,6 +187,7 @@ public class LanLobbyTests : GameTest {
 		GlobalManager.current_duration = 2;
 		Net.StartServer();
 		Frames(0.2f);
+		Assert.Equal(3, Network.maxConnections);  // three phones beside the host fill the four places
 		Assert.True(Menu.avatars[0].activeSelf);
 		Engine.SendToAll("OnPlayerConnected", new NetworkPlayer(1, "127.0.0.2"));
 		Assert.Equal(2, NetworkManager.player_count);
@@ -202,6 +203,12 @@ public class LanLobbyTests : GameTest {
 		Phones.Drag(Menu.avatars[1], Find("PlayerSlot_0"));
 		Frames(0.1f);
 		Assert.True(Menu.start_button.activeSelf);
+		Assert.Equal(1, PlayerAvatarScript.dragged_player);
+		Phones.Drag(Menu.avatars[1], Menu.avatars[2]);  // back off the slot, to an empty place
+		Frames(0.1f);
+		Assert.False(Menu.start_button.activeSelf);
+		Phones.Drag(Menu.avatars[1], Find("PlayerSlot_0"));
+		Frames(0.1f);
 		Assert.Equal(new[] { 1, 0 }, NetworkManager.local_player_positions.Take(2));
 
 		Menu.startGame();

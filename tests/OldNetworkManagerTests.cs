@@ -37,6 +37,7 @@ public class OldNetworkManagerTests : GameTest {
 
 		old.StartServer();
 		Frames(0.1f);
+		Assert.Equal(3, Network.maxConnections);  // three phones beside the host fill the four places
 		Assert.False(Menu.menu.activeSelf);
 		Assert.True(Menu.avatars[0].activeSelf);
 		Assert.Matches("^SuperMixRoom[0-9]+$", TextOf(Menu.boards[0].transform.Find("Canvas").Find("GameName").gameObject));

@@ -44,6 +44,7 @@ namespace UnityEngine {
 		public static string natFacilitatorIP = "";
 		public static int natFacilitatorPort;
 		public static string lastConnectAddress;
+		public static int maxConnections;
 		static readonly List<KeyValuePair<string, object[]>> messages = new List<KeyValuePair<string, object[]>>();
 
 		public static NetworkPlayer player { get { return new NetworkPlayer(0, "127.0.0.1"); } }
@@ -52,6 +53,7 @@ namespace UnityEngine {
 
 		public static NetworkConnectionError InitializeServer(int connections, int port, bool useNat) {
 			isServer = true;
+			maxConnections = connections;
 			messages.Add(new KeyValuePair<string, object[]>("OnServerInitialized", new object[0]));
 			return NetworkConnectionError.NoError;
 		}
@@ -76,7 +78,7 @@ namespace UnityEngine {
 			foreach (var m in now) Engine.SendToAll(m.Key, m.Value);
 		}
 		internal static void Reset() {
-			isServer = false; isMessageQueueRunning = true; messages.Clear(); lastConnectAddress = null;
+			isServer = false; isMessageQueueRunning = true; messages.Clear(); lastConnectAddress = null; maxConnections = 0;
 		}
 	}
 

@@ -190,6 +190,7 @@ namespace UnityEngine {
 
 	public class MonoBehaviour : Behaviour {
 		public Coroutine StartCoroutine(IEnumerator routine) { return Engine.StartCoroutine(this, routine); }
+		public void StopAllCoroutines() { Engine.StopCoroutines(this); }
 		public void Invoke(string method, float time) { Engine.AddInvoke(this, method, time, -1f); }
 		public void InvokeRepeating(string method, float time, float rate) { Engine.AddInvoke(this, method, time, rate); }
 		public void CancelInvoke(string method) { Engine.CancelInvoke(this, method); }
