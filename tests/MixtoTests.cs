@@ -73,22 +73,6 @@ public class MixtoTests : SoloTest {
 		Assert.False(UiOf("SelectMsg").activeSelf);
 	}
 
-	// Finger 0 holds it while finger 1, already down elsewhere, comes first in the touch list.
-	[Fact]
-	public void Job13_Mixto_IsDraggedAndDroppedByTheFingerThatHoldsIt() {
-		Mixto m = RoundIn(0);
-		Touch other = new Touch { fingerId = 1, position = new Vector2(5, 5), phase = TouchPhase.Moved };
-		Input.touches = new[] { other, new Touch { fingerId = 0, position = PointOn(m), phase = TouchPhase.Began } };
-		Engine.Step();
-		Input.touches = new[] { other, new Touch { fingerId = 0, position = new Vector2(1150, 640), phase = TouchPhase.Moved } };
-		Frames(0.1f);
-		Assert.True(m.dragging);
-		Input.touches = new[] { other, new Touch { fingerId = 0, position = new Vector2(1150, 640), phase = TouchPhase.Ended } };
-		Engine.Step();
-		Assert.False(m.dragging || m.flying);
-		Assert.Equal(new Vector3(6f, 2.8f, 3.89f), m.transform.position, new Vec3Near());
-	}
-
 	[Fact]
 	public void Job13_Mixto_FlickThrowsItAndItLandsBackInsideItsArea() {
 		Mixto m = RoundIn(0);

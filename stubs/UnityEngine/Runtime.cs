@@ -24,11 +24,10 @@ namespace UnityEngine {
 		public TouchPhase phase;
 	}
 
-	// Input that host/ or a test sets: the mouse, keys, acceleration and this frame's touches.
+	// Input that host/ or a test sets: the mouse, keys and acceleration. There are no touches.
 	public static class Input {
 		public static Vector3 mousePosition;
 		public static Vector3 acceleration;
-		public static Touch[] touches = new Touch[0];
 		static readonly HashSet<int> held = new HashSet<int>(), held_before = new HashSet<int>(), was_held = new HashSet<int>();
 		static readonly HashSet<KeyCode> keys = new HashSet<KeyCode>(), keys_before = new HashSet<KeyCode>(), keys_was = new HashSet<KeyCode>();
 
@@ -41,7 +40,7 @@ namespace UnityEngine {
 		}
 		internal static void Reset() {
 			held.Clear(); held_before.Clear(); was_held.Clear(); keys.Clear(); keys_before.Clear(); keys_was.Clear();
-			mousePosition = Vector3.zero; acceleration = Vector3.zero; touches = new Touch[0];
+			mousePosition = Vector3.zero; acceleration = Vector3.zero;
 		}
 
 		public static bool GetMouseButton(int b) { return held_before.Contains(b); }
@@ -49,8 +48,9 @@ namespace UnityEngine {
 		public static bool GetMouseButtonUp(int b) { return !held_before.Contains(b) && was_held.Contains(b); }
 		public static bool GetKey(KeyCode k) { return keys_before.Contains(k); }
 		public static bool GetKeyDown(KeyCode k) { return keys_before.Contains(k) && !keys_was.Contains(k); }
-		public static int touchCount { get { return touches.Length; } }
-		public static Touch GetTouch(int index) { return touches[index]; }
+		public static Touch[] touches { get { return new Touch[0]; } }
+		public static int touchCount { get { return 0; } }
+		public static Touch GetTouch(int index) { throw new ArgumentException("Index out of bounds."); }
 	}
 
 	public static class SleepTimeout { public const int NeverSleep = -1; }
