@@ -640,7 +640,7 @@ public class BoomController : MonoBehaviour
 		Vector3 current_cam_pos = current_cam.transform.position;
 		float current_cam_size = current_cam.orthographicSize;
 		
-		GameObject focused_mixto = GameObject.Find(name).gameObject;
+		GameObject focused_mixto = GameObject.Find(name);
 		while(elapsed_time < 1f) {
 			elapsed_time += Time.deltaTime;
 			float t = elapsed_time / transition_time;
@@ -658,7 +658,7 @@ public class BoomController : MonoBehaviour
 				focused_mixto.transform.Find("extra_1").gameObject.SetActive(true);
 				GetComponent<NetworkView>().RPC("SendDwi", RPCMode.OthersBuffered, name);
 
-				Transform dwi_t = focused_mixto.transform.Find("extra_1").Find("dwi").transform;
+				Transform dwi_t = focused_mixto.transform.Find("extra_1").Find("dwi");
 				if(dwi_t.localPosition.y > 0) {
 					dwi_t.localPosition = new Vector3(dwi_t.localPosition.x, dwi_t.localPosition.y - 0.25f, dwi_t.localPosition.z);
 				}
@@ -674,10 +674,10 @@ public class BoomController : MonoBehaviour
 	[RPC]
 	public void SendDwi(string name)
 	{
-		GameObject focused_mixto = GameObject.Find(name).gameObject;
+		GameObject focused_mixto = GameObject.Find(name);
 		focused_mixto.transform.Find("extra_1").gameObject.SetActive(true);
 		
-		Transform dwi_t = focused_mixto.transform.Find("extra_1").Find("dwi").transform;
+		Transform dwi_t = focused_mixto.transform.Find("extra_1").Find("dwi");
 		if(dwi_t.localPosition.y > 0) {
 			dwi_t.localPosition = new Vector3(dwi_t.localPosition.x, 0, dwi_t.localPosition.z);
 		}

@@ -42,8 +42,7 @@ public class CurrencyVigilator : MonoBehaviour {
 
     void ShowMeTheMoney() {
         balance = GlobalManager.mixtonite;
-        int amount = balance;
-        transform.Find("Text").GetComponent<Text>().text = amount + "";
+        transform.Find("Text").GetComponent<Text>().text = balance + "";
     }
 
     public void SetBalance(int amount) {

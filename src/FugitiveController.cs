@@ -157,7 +157,7 @@ public class FugitiveController : MonoBehaviour {
                             prop.walking = false;
                             prop.waiting = true; //enable wait
                             prop.waiting_timer = Time.time;
-                            prop.waiting_time = UnityEngine.Random.Range(3.0f, 8.0f);
+                            prop.waiting_time = Random.Range(3.0f, 8.0f);
 
                             mtp.GetComponent<Animator>().SetBool("walking", false);
 
@@ -319,7 +319,7 @@ public class FugitiveController : MonoBehaviour {
             int fugitive_hat = 0;
             if (GlobalManager.current_variant == 4) {
                 Array values = Enum.GetValues(typeof(HatType));
-                fugitive_hat = UnityEngine.Random.Range(1, values.Length);
+                fugitive_hat = Random.Range(1, values.Length);
             }
 
             GetComponent<NetworkView>().RPC("sendFugitive", RPCMode.AllBuffered, fugitive_id, fugitive_combination.shape, fugitive_combination.face, fugitive_combination.color_in, fugitive_combination.color_out, fugitive_hat);
@@ -518,7 +518,7 @@ public class FugitiveController : MonoBehaviour {
         Vector3 current_cam_pos = current_cam.transform.position;
         float current_cam_size = current_cam.orthographicSize;
 
-        GameObject focused_mixto = GameObject.Find("mixto_"+fugitive_id).gameObject;
+        GameObject focused_mixto = GameObject.Find("mixto_"+fugitive_id);
         while (elapsed_time < 1) {
             elapsed_time += Time.deltaTime;
 
@@ -531,7 +531,7 @@ public class FugitiveController : MonoBehaviour {
             if (elapsed_time > 0.2f) {
                 found_fx.transform.Find("dwi").gameObject.SetActive(true);
                 focused_mixto.transform.Find("extra_1").gameObject.SetActive(true);
-                Transform dwi_t = focused_mixto.transform.Find("extra_1").Find("dwi").transform;
+                Transform dwi_t = focused_mixto.transform.Find("extra_1").Find("dwi");
                 if (dwi_t.localPosition.y > 0) { 
                     dwi_t.localPosition = new Vector3(dwi_t.localPosition.x, dwi_t.localPosition.y-0.25f, dwi_t.localPosition.z );
                 }
@@ -701,8 +701,8 @@ public class FugitiveController : MonoBehaviour {
     private void relocateMixtos() {
         int g = 0; int t = 0;
         for (int i = 0; i < mixto_list.Count; i++) {
-            Vector3 np = new Vector3(UnityEngine.Random.Range(-1.0f, 1.0f), 3.0f, UnityEngine.Random.Range(-1.0f, 1.0f));
-            np = UnityEngine.GameObject.Find("Spawner_"+t).transform.TransformPoint(np * 0.5f);
+            Vector3 np = new Vector3(Random.Range(-1.0f, 1.0f), 3.0f, Random.Range(-1.0f, 1.0f));
+            np = GameObject.Find("Spawner_"+t).transform.TransformPoint(np * 0.5f);
             
             GetComponent<NetworkView>().RPC("applyMixtoRelocation", RPCMode.AllBuffered, i, np, t);
             g++;
@@ -1097,7 +1097,7 @@ public class FugitiveController : MonoBehaviour {
         int amount = scores[NetworkManager.my_player_id]*500; 
         GlobalManager.Gimme( amount );
 
-        int remaining_balance = (GlobalManager.mixtonite) + amount;
+        int remaining_balance = GlobalManager.mixtonite + amount;
 
         float flushing_time = 0.75f;
         float flushing_step = 0;
@@ -1105,7 +1105,7 @@ public class FugitiveController : MonoBehaviour {
         int current_mx = GlobalManager.mixtonite;
 
         UnityEngine.UI.Text mx_txt = end_screen.transform.Find("Crystal").Find("balance").gameObject.GetComponent<UnityEngine.UI.Text>();
-        mx_txt.text = ""+current_mx+("");
+        mx_txt.text = ""+current_mx;
 
         UnityEngine.UI.Text reward_txt = end_screen.transform.Find("Crystal").Find("reward").gameObject.GetComponent<UnityEngine.UI.Text>();
         reward_txt.text = "+0";

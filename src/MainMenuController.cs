@@ -62,8 +62,8 @@ public class MainMenuController : MonoBehaviour {
 		avatar_positions[1] = avatars[1].transform.position;
 		avatar_positions[2] = avatars[2].transform.position;
 		avatar_positions[3] = avatars[3].transform.position;
-		nm = GameObject.Find("GameManager").GetComponent("NetworkManager") as NetworkManager;
-		sound = GameObject.Find("GameManager").GetComponent("SoundManager") as SoundManager;
+		nm = GameObject.Find("GameManager").GetComponent<NetworkManager>();
+		sound = GameObject.Find("GameManager").GetComponent<SoundManager>();
 		lm=LanguageManager.Instance;
 		// Only a Spanish system language selects "es"; every other language falls back to "en".
 		if(lm.GetSystemLanguageEnglishName()=="Spanish")
@@ -73,7 +73,7 @@ public class MainMenuController : MonoBehaviour {
 			lm.ChangeLanguage("en");
 		}
 		create_button.transform.Find("Text").GetComponent<Text>().text = lm.GetTextValue("create_game");
-		mode_selector.transform.Find("SelectButton").transform.Find("Text").GetComponent<Text>().text = lm.GetTextValue("create_game");
+		mode_selector.transform.Find("SelectButton").Find("Text").GetComponent<Text>().text = lm.GetTextValue("create_game");
 		find_button.transform.Find("Text").GetComponent<Text>().text = lm.GetTextValue("find_games");
 		menu.transform.Find("version_txt").GetComponent<Text>().text = "V. " + Application.version;
 		// The integer overload of Random.Range excludes the upper bound, so this plays init1 or
@@ -313,7 +313,7 @@ public class MainMenuController : MonoBehaviour {
 	}
 
 	public void selectMode() {
-		ModIndicator indicator = GameObject.Find("ActiveMods").gameObject.GetComponent<ModIndicator>();
+		ModIndicator indicator = GameObject.Find("ActiveMods").GetComponent<ModIndicator>();
 
 		// infinite_power skips the affordability check, the charge animation and the store.
 		if(GlobalManager.infinite_power) {

@@ -593,11 +593,11 @@ public class Mixto : MonoBehaviour
 			break;
 		case "TopRight":
 			exit_zone = spawner.transform.position.x - 18f;
-			entry_pos = new Vector3 (exit_zone, max_height, spawner.transform.position.z + 22f);;
+			entry_pos = new Vector3 (exit_zone, max_height, spawner.transform.position.z + 22f);
 			break;
 		case "TopLeft":
 			exit_zone = spawner.transform.position.x + 18f;
-			entry_pos = new Vector3 (exit_zone, max_height, spawner.transform.position.z + 22f);;
+			entry_pos = new Vector3 (exit_zone, max_height, spawner.transform.position.z + 22f);
 			break;
 
 		}
@@ -686,7 +686,7 @@ public class Mixto : MonoBehaviour
 		destination = transform.position;
 		// The shadow is placed at ground height, slightly behind the body in z, to match the 2.8
 		// standing height used for creatures on the ground.
-		transform.Find ("shadow").transform.position = new Vector3 (point.x, 0.3f, point.z - 0.15f);
+		transform.Find ("shadow").position = new Vector3 (point.x, 0.3f, point.z - 0.15f);
 		walking = false;
 		waiting = true;
 		handling = false;
@@ -708,7 +708,7 @@ public class Mixto : MonoBehaviour
 		transform.position = new Vector3 (transform.position.x, 2.8f, transform.position.z);
 		
 		destination = transform.position;
-		transform.Find ("shadow").transform.position = new Vector3 (transform.position.x, 0.3f, transform.position.z - 0.15f);
+		transform.Find ("shadow").position = new Vector3 (transform.position.x, 0.3f, transform.position.z - 0.15f);
 		walking = false;
 		waiting = true;
 		handling = false;
@@ -951,11 +951,11 @@ public class Mixto : MonoBehaviour
 		
 		if (GlobalManager.current_variant == 3) {
 			// In other variants, colors is taken as already set on this component.
-			colors = GameObject.Find ("GameManager").gameObject.GetComponent<GlobalManager> ().zombie_colors;
+			colors = GameObject.Find ("GameManager").GetComponent<GlobalManager> ().zombie_colors;
 			sprites = Resources.LoadAll<Sprite>("shapes_style_3");
 			face_sprites = Resources.LoadAll<Sprite>("faces_style_3");
 		} else if (GlobalManager.current_variant == 2) {
-			colors = GameObject.Find ("GameManager").gameObject.GetComponent<GlobalManager> ().shitty_colors;
+			colors = GameObject.Find ("GameManager").GetComponent<GlobalManager> ().shitty_colors;
 			sprites = Resources.LoadAll<Sprite>("shapes_style_2");
 			face_sprites = Resources.LoadAll<Sprite>("faces");
 		} else {

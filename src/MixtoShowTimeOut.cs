@@ -4,10 +4,6 @@ public class MixtoShowTimeOut : MonoBehaviour
 {
     private bool hiding;
 
-    public MixtoShowTimeOut()
-    {
-    }
-
     private void Update()
     {
         // Re-arms only after hide() runs, so each activation gets exactly one five-second timeout.

@@ -28,7 +28,7 @@ public class ModSelectorScript : MonoBehaviour {
 			
 		}
 		// Requires a GameObject named ActiveMods carrying a ModIndicator.
-		mod_indicator = GameObject.Find("ActiveMods").gameObject.GetComponent<ModIndicator>();
+		mod_indicator = GameObject.Find("ActiveMods").GetComponent<ModIndicator>();
 		container = transform.parent;
 		links = new List<ModSelectorScript>();
 		foreach(Transform child in container){
@@ -45,7 +45,7 @@ public class ModSelectorScript : MonoBehaviour {
 		if(locked){
 			return;
 		}
-		GameObject.Find("MainMenuController").gameObject.GetComponent<MainMenuController>().JustPop();
+		GameObject.Find("MainMenuController").GetComponent<MainMenuController>().JustPop();
 		if(exclusive){
 			if(!selected){
 				switch(type){

@@ -226,7 +226,7 @@ public class SoloChallenge : MonoBehaviour {
         total_time = 0f;
 
 
-        Camera main_cam = GameObject.Find("camera_0").gameObject.GetComponent<Camera>();
+        Camera main_cam = GameObject.Find("camera_0").GetComponent<Camera>();
         original_cam_pos = main_cam.transform.position;
         original_cam_size = main_cam.orthographicSize;
     }
@@ -318,7 +318,7 @@ public class SoloChallenge : MonoBehaviour {
     }
     private void ResetCam()
     {
-        Camera main_cam = GameObject.Find("camera_0").gameObject.GetComponent<Camera>();
+        Camera main_cam = GameObject.Find("camera_0").GetComponent<Camera>();
         main_cam.transform.position = original_cam_pos;
         main_cam.orthographicSize = original_cam_size;
         found_fx.transform.Find("dwi").gameObject.SetActive(false);
@@ -1096,8 +1096,8 @@ public class SoloChallenge : MonoBehaviour {
             }
             else
             {
-                StartCoroutine(SuperHelpers.ShakeCam(GameObject.Find("camera_0").gameObject, 0.5f, 0.01f));
-                StartCoroutine(SuperHelpers.ShakeCam(GameObject.Find("bg_camera").gameObject, 0.5f, 0.01f));
+                StartCoroutine(SuperHelpers.ShakeCam(GameObject.Find("camera_0"), 0.5f, 0.01f));
+                StartCoroutine(SuperHelpers.ShakeCam(GameObject.Find("bg_camera"), 0.5f, 0.01f));
                 
                 select_msg.GetComponent<Text>().text = lm.GetTextValue("time_up");
                 select_msg.SetActive(true);
@@ -1107,8 +1107,8 @@ public class SoloChallenge : MonoBehaviour {
         }
         else
         {
-            StartCoroutine(SuperHelpers.ShakeCam(GameObject.Find("camera_0").gameObject, 0.5f, 0.01f));
-            StartCoroutine(SuperHelpers.ShakeCam(GameObject.Find("bg_camera").gameObject, 0.5f, 0.01f));
+            StartCoroutine(SuperHelpers.ShakeCam(GameObject.Find("camera_0"), 0.5f, 0.01f));
+            StartCoroutine(SuperHelpers.ShakeCam(GameObject.Find("bg_camera"), 0.5f, 0.01f));
 
             select_msg.GetComponent<Text>().text = lm.GetTextValue("time_up");
             select_msg.SetActive(true);
@@ -1157,8 +1157,8 @@ public class SoloChallenge : MonoBehaviour {
 
                     mixto.GetComponent<Mixto>().markAsExploded();
                     
-                    StartCoroutine(SuperHelpers.ShakeCam(GameObject.Find("camera_0").gameObject, 0.25f, 0.01f));
-                    StartCoroutine(SuperHelpers.ShakeCam(GameObject.Find("bg_camera").gameObject, 0.25f, 0.01f));
+                    StartCoroutine(SuperHelpers.ShakeCam(GameObject.Find("camera_0"), 0.25f, 0.01f));
+                    StartCoroutine(SuperHelpers.ShakeCam(GameObject.Find("bg_camera"), 0.25f, 0.01f));
 
                     // Explosions are staggered so each blast and life loss is shown in turn.
                     yield return new WaitForSeconds(0.25f);
@@ -1234,12 +1234,12 @@ public class SoloChallenge : MonoBehaviour {
     {
         float elapsed_time = 0f;
 
-        Camera current_cam = GameObject.Find("camera_0").gameObject.GetComponent<Camera>();
+        Camera current_cam = GameObject.Find("camera_0").GetComponent<Camera>();
 
         Vector3 current_cam_pos = current_cam.transform.position;
         float current_cam_size = current_cam.orthographicSize;
 
-        GameObject focused_mixto = GameObject.Find(name).gameObject;
+        GameObject focused_mixto = GameObject.Find(name);
 
         while (elapsed_time < 1f)
         {
@@ -1262,7 +1262,7 @@ public class SoloChallenge : MonoBehaviour {
 
                 focused_mixto.transform.Find("extra_1").gameObject.SetActive(true);
 
-                Transform dwi_t = focused_mixto.transform.Find("extra_1").Find("dwi").transform;
+                Transform dwi_t = focused_mixto.transform.Find("extra_1").Find("dwi");
                 if (dwi_t.localPosition.y > 0)
                 {
                     dwi_t.localPosition = new Vector3(dwi_t.localPosition.x, dwi_t.localPosition.y - 0.25f, dwi_t.localPosition.z);

@@ -16,7 +16,7 @@ public class UiFxSimplefade : MonoBehaviour {
         if(img.color.a > 0) {
             img.color = new Color(1,1,1,img.color.a-0.02f);
             if(img.color.a <= 0) {
-                gameObject.SetActive(false);;
+                gameObject.SetActive(false);
             }
         }
 	}

@@ -60,13 +60,13 @@ public class UiMixto : MonoBehaviour {
         }
 
 		if(GlobalManager.current_variant == 3) {
-			colors = GameObject.Find ("GameManager").gameObject.GetComponent<GlobalManager> ().zombie_colors;
+			colors = GameObject.Find ("GameManager").GetComponent<GlobalManager> ().zombie_colors;
 			sprites = Resources.LoadAll<Sprite>("shapes_style_3");
 			face_sprites = Resources.LoadAll<Sprite>("faces_style_3");
 		} else if(GlobalManager.current_variant == 2) {
             // Variants 2 and 3 take their palettes from GlobalManager; the other variants keep the
             // colors set in the inspector.
-            colors = GameObject.Find ("GameManager").gameObject.GetComponent<GlobalManager> ().shitty_colors;
+            colors = GameObject.Find ("GameManager").GetComponent<GlobalManager> ().shitty_colors;
             sprites = Resources.LoadAll<Sprite>("shapes_style_2");
             face_sprites = Resources.LoadAll<Sprite>("faces");
         } else {

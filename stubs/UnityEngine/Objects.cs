@@ -80,10 +80,6 @@ namespace UnityEngine {
 			foreach (Component c in components) if (c is T && !c.destroyed) return (T)(object)c;
 			return default(T);
 		}
-		public Component GetComponent(string type) {
-			foreach (Component c in components) if (c.GetType().Name == type && !c.destroyed) return c;
-			return null;
-		}
 		// Active objects only, by name.
 		public static GameObject Find(string name) {
 			foreach (GameObject go in Engine.objects) {
@@ -99,7 +95,6 @@ namespace UnityEngine {
 		public Transform transform { get { return owner.transform; } }
 		public override string name { get { return owner.name; } set { owner.name = value; } }
 		public T GetComponent<T>() { return owner.GetComponent<T>(); }
-		public Component GetComponent(string type) { return owner.GetComponent(type); }
 	}
 
 	public class Transform : Component, IEnumerable {
