@@ -877,17 +877,17 @@ public class BoomController : MonoBehaviour
 
 	private void relocateMixtos()
 	{
-		int n = 0;
-		int e = 0;
+		int counter = 0;
+		int group = 0;
 		for(int i = 0; i < mixto_list.Count; i++) {
 			Vector3 new_pos = new Vector3(UnityEngine.Random.Range(-1f, 1f), 3f, UnityEngine.Random.Range(-1f, 1f));
-			new_pos = GameObject.Find("Spawner_" + e).transform.TransformPoint(new_pos * 0.5f);
+			new_pos = GameObject.Find("Spawner_" + group).transform.TransformPoint(new_pos * 0.5f);
 
-			GetComponent<NetworkView>().RPC("applyMixtoRelocation", RPCMode.AllBuffered, i, new_pos, e);
-			n++;
-			if(n == mixto_amount) {
-				e++;
-				n = 0;
+			GetComponent<NetworkView>().RPC("applyMixtoRelocation", RPCMode.AllBuffered, i, new_pos, group);
+			counter++;
+			if(counter == mixto_amount) {
+				group++;
+				counter = 0;
 			}
 		}
 	}
@@ -1019,11 +1019,11 @@ public class BoomController : MonoBehaviour
 			GameObject m = mixto_list[i] as GameObject;
 
 			if(m.GetComponent<Mixto>().explosive && m.GetComponent<Mixto>().group == current_position) {
-				int cook = 95;
+				int chance = 95;
 				if(GlobalManager.extras[1]) {
-					cook = 80;
+					chance = 80;
 				}
-				if(SuperHelpers.getChance(cook)) {
+				if(SuperHelpers.getChance(chance)) {
 					takeLife();
 					boom_count++;
 
@@ -1205,11 +1205,11 @@ public class BoomController : MonoBehaviour
 	public void startCountDown()
 	{
 		sound.pop();
-		GameObject[] ms = new GameObject[NetworkManager.player_count];
-		for(int i = 0; i < ms.Length; i++) {
-			ms[i] = mixto_list[i * mixto_amount] as GameObject;
+		GameObject[] explosives = new GameObject[NetworkManager.player_count];
+		for(int i = 0; i < explosives.Length; i++) {
+			explosives[i] = mixto_list[i * mixto_amount] as GameObject;
 			
-			StartCoroutine(ms[i].GetComponent<Mixto>().markAsExplosive());
+			StartCoroutine(explosives[i].GetComponent<Mixto>().markAsExplosive());
 		}
 		mixto_show.SetActive(true);
 		StartCoroutine(mixto_show.transform.Find("ui_mixto").GetComponent<UiMixto>().markAsExplosive());

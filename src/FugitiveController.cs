@@ -138,30 +138,30 @@ public class FugitiveController : MonoBehaviour {
         if (Network.isServer && !refreshing) {
 
             for(int i = 0; i < mixto_list.Count; i++) {
-                var mtp = mixto_list[i] as GameObject;
-                var prop = mtp.GetComponent<Mixto>();
+                var go_m = mixto_list[i] as GameObject;
+                var mixto = go_m.GetComponent<Mixto>();
 
-                if (!prop.flying) {
-                    if (!prop.walking) { //waiting
-                        if (!prop.waiting) {
-                            Vector3 new_dest = prop.getNewDestination();
+                if (!mixto.flying) {
+                    if (!mixto.walking) { //waiting
+                        if (!mixto.waiting) {
+                            Vector3 new_dest = mixto.getNewDestination();
                             GetComponent<NetworkView>().RPC("setNewDestination", RPCMode.AllBuffered, i, new_dest);
                         }
                     } else { //walking
-                        if (mtp.transform.position == prop.destination) {
+                        if (go_m.transform.position == mixto.destination) {
 
                             if (SuperHelpers.getChance(15)) {
-                                GetComponent<NetworkView>().RPC("mip", RPCMode.AllBuffered, prop.group);
+                                GetComponent<NetworkView>().RPC("mip", RPCMode.AllBuffered, mixto.group);
                             }
 
-                            prop.walking = false;
-                            prop.waiting = true; //enable wait
-                            prop.waiting_timer = Time.time;
-                            prop.waiting_time = Random.Range(3.0f, 8.0f);
+                            mixto.walking = false;
+                            mixto.waiting = true; //enable wait
+                            mixto.waiting_timer = Time.time;
+                            mixto.waiting_time = Random.Range(3.0f, 8.0f);
 
-                            mtp.GetComponent<Animator>().SetBool("walking", false);
+                            go_m.GetComponent<Animator>().SetBool("walking", false);
 
-                            GetComponent<NetworkView>().RPC("setNewWait", RPCMode.AllBuffered, i, prop.waiting_timer, prop.waiting_time);
+                            GetComponent<NetworkView>().RPC("setNewWait", RPCMode.AllBuffered, i, mixto.waiting_timer, mixto.waiting_time);
                         }
                     }
                 }
@@ -329,16 +329,16 @@ public class FugitiveController : MonoBehaviour {
             }
             if (alive_id != 9) {
                 scores[alive_id]++;
-                bool score = false;
+                bool match_is_over = false;
                 int winner = 9;
                 for (int i = 0; i < NetworkManager.player_count; i++) {
                     if (scores[i] >= sets_per_match ) { 
-                        score = true;
+                        match_is_over = true;
                         winner = i;
                         break;
                     }
                 }
-                if (score) {
+                if (match_is_over) {
                     GetComponent<NetworkView>().RPC("youWonMatch", RPCMode.AllBuffered, winner);
                     GetComponent<NetworkView>().RPC("getScores", RPCMode.Others, scores[0], scores[1], scores[2], scores[3]);
                 } else {
@@ -699,15 +699,15 @@ public class FugitiveController : MonoBehaviour {
     }
 
     private void relocateMixtos() {
-        int g = 0; int t = 0;
+        int counter = 0; int group = 0;
         for (int i = 0; i < mixto_list.Count; i++) {
-            Vector3 np = new Vector3(Random.Range(-1.0f, 1.0f), 3.0f, Random.Range(-1.0f, 1.0f));
-            np = GameObject.Find("Spawner_"+t).transform.TransformPoint(np * 0.5f);
+            Vector3 new_pos = new Vector3(Random.Range(-1.0f, 1.0f), 3.0f, Random.Range(-1.0f, 1.0f));
+            new_pos = GameObject.Find("Spawner_"+group).transform.TransformPoint(new_pos * 0.5f);
             
-            GetComponent<NetworkView>().RPC("applyMixtoRelocation", RPCMode.AllBuffered, i, np, t);
-            g++;
-            if (g == mixto_amount) { 
-                t++; g = 0;
+            GetComponent<NetworkView>().RPC("applyMixtoRelocation", RPCMode.AllBuffered, i, new_pos, group);
+            counter++;
+            if (counter == mixto_amount) { 
+                group++; counter = 0;
             }
         }
     }

@@ -12,7 +12,7 @@ public class ModIndicator : MonoBehaviour{
 	private float item_width = -35f;
 	public static int max_mods_allowed = 5;
 	public static int max_mod_capacity = 8;
-	bool enabled = false;
+	bool bar_enabled = false;
     public static ArrayList current_mods = new ArrayList();
 	Vector3 target_position;
 	bool reposition_required = false;
@@ -356,18 +356,14 @@ public class ModIndicator : MonoBehaviour{
 		}
 	}
 	
-	/// <summary>
-	/// Here enabled is a private field, not Behaviour.enabled, so it does not switch this
-	/// component.
-	/// </summary>
 	void Enable(){
 		content.SetActive(true);
-		enabled = true;
+		bar_enabled = true;
 	}
 	
 	void Disable(){
 		content.SetActive(false);
-		enabled = false;
+		bar_enabled = false;
 	}
 		
 }
