@@ -27,7 +27,7 @@ public class Remixto {
 						color_in = UnityEngine.Random.Range (2, num_colors);
 				}
 
-				color_out = UnityEngine.Random.Range (0, 6);
+				color_out = UnityEngine.Random.Range (0, num_colors);
 
 				//Var for variant 4
 				if (GlobalManager.current_variant == 4) {
@@ -56,7 +56,7 @@ public class Remixto {
 								color_in = UnityEngine.Random.Range (2, num_colors);
 						}
 
-						color_out = UnityEngine.Random.Range (0, 6);
+						color_out = UnityEngine.Random.Range (0, num_colors);
 				} while (shape == s && color_in == i && color_out == o);
 
 				//Var for variant 4
